@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using CalmeLix;
-using static CalmeLix.Log;
+using static CalmeLix.Logging;
 
 namespace MiveLor
 {

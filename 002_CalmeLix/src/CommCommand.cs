@@ -46,6 +46,7 @@ namespace CalmeLix
 			NG,
 			NOSERVER,
 		}
+		public const int BUFFERLENGTHSIZE = 4;
 		public const int CommandLength = 12;
 		public const int OptDataOffset = 12;
 		public byte[] DataBuffer { get; protected set; }

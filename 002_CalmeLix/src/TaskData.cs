@@ -768,9 +768,10 @@ namespace CalmeLix
                 beginTime = new DateTime(now.Year, now.Month, DateTime.DaysInMonth(now.Year, now.Month), Time / 60, Time % 60, 0);
                 if (IsBeginTimeCheck(now, beginTime) == false)
                 {
-                    // For the last-day case, AddMonths(1) keeps the clock time and clamps the day
-                    // to the length of the next month. From Jan 31 the result is Feb 28 or Feb 29.
-                    beginTime = beginTime.AddMonths(1);
+                    // For the last-day case, the day after the month's end goes one month on and
+                    // back one day, keeping the clock time. From Jan 31 the result is Feb 28 or
+                    // Feb 29, and from Apr 30 it is May 31.
+                    beginTime = beginTime.AddDays(1).AddMonths(1).AddDays(-1);
                 }
             }
             else
