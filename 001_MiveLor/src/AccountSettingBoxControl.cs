@@ -35,7 +35,7 @@ namespace MiveLor
             var Tmp = new BoxAccount();
             radioButtonUpload.Text = BackupDirection.Upload.DisplayName();
             radioButtonDownload.Text = BackupDirection.Download.DisplayName();
-            radioButtonTowwaySync.Text = BackupDirection.ToTheTwoWaySync.DisplayName();
+            radioButtonTowwaySync.Text = BackupDirection.TowwaySync.DisplayName();
             labelAccountTarget.Text = Tmp.TargetNameTitle;
         }
 
@@ -191,15 +191,15 @@ namespace MiveLor
                             radioButtonDownload.Checked = true;
                             break;
                         }
-                    case BackupDirection.ToTheTwoWaySync:
+                    case BackupDirection.TowwaySync:
                         {
                             radioButtonTowwaySync.Checked = true;
                             BackupDirPriority Priority
                             = (BackupDirPriority)Enum.Parse(typeof(BackupDirPriority), stringPriority, true);
-                            // Any parsed priority other than PriorityInCloud counts as NAS
+                            // Any parsed priority other than Cloud counts as NAS
                             // priority.
-                            radioButtonPriorityNAS.Checked = Priority != BackupDirPriority.PriorityInCloud;
-                            radioButtonPriorityCloud.Checked = Priority == BackupDirPriority.PriorityInCloud;
+                            radioButtonPriorityNAS.Checked = Priority != BackupDirPriority.Cloud;
+                            radioButtonPriorityCloud.Checked = Priority == BackupDirPriority.Cloud;
                             break;
                         }
                     default:
@@ -352,26 +352,26 @@ namespace MiveLor
         {
             // These defaults are kept if no direction button is checked.
             var Direction = BackupDirection.Upload;
-            var Priority = BackupDirPriority.PriorityInNAS;
+            var Priority = BackupDirPriority.NAS;
 
             ((BoxAccount)CurrentAccount).TokenGuid = Box_TokenInfo.Guid;
             if (radioButtonUpload.Checked == true)
             {
                 Direction = BackupDirection.Upload;
-                Priority = BackupDirPriority.PriorityInNAS;
+                Priority = BackupDirPriority.NAS;
             }
             else if (radioButtonDownload.Checked == true)
             {
                 Direction = BackupDirection.Download;
-                Priority = BackupDirPriority.PriorityInCloud;
+                Priority = BackupDirPriority.Cloud;
             }
             else if (radioButtonTowwaySync.Checked == true)
             {
-                Direction = BackupDirection.ToTheTwoWaySync;
+                Direction = BackupDirection.TowwaySync;
                 Priority =
                       radioButtonPriorityNAS.Checked == true
-                    ? BackupDirPriority.PriorityInNAS
-                    : BackupDirPriority.PriorityInCloud;
+                    ? BackupDirPriority.NAS
+                    : BackupDirPriority.Cloud;
             }
             ((BoxAccount)CurrentAccount).SetExtData(
                 Direction, Priority, textBoxFolderName.Text);

@@ -57,7 +57,7 @@ namespace MiveLor
         {
             ResponceData ret = new ResponceData()
             {
-                ResponceCode = CommCommand.ResponceCodes.Service_Not_Start
+                ResponceCode = CommCommand.ResponceCodes.NOSERVER
             };
 
             CommCommand.CommandCodes code = CommCommand.GetCommandCode(cmd.DataBuffer);
@@ -65,7 +65,7 @@ namespace MiveLor
             {
                 Functions.DebugLog("コマンド送信 CMD:" + CommCommand.GetCommandCode(cmd.DataBuffer).ToString() + "\t" + "TaskID:" + CommCommand.GetTaskID(cmd.DataBuffer).ToString());
             }
-            if (code == CommCommand.CommandCodes.OAUTH2_GETTOKENS)
+            if (code == CommCommand.CommandCodes.TokenUpdateNotify)
             {
                 Functions.DebugLog("コマンド送信 CMD:" + CommCommand.GetCommandCode(cmd.DataBuffer).ToString());
             }
@@ -77,7 +77,7 @@ namespace MiveLor
                 {
                     try
                     {
-                        pipeclient.Connect(Config.ClientConnectTimeout);
+                        pipeclient.Connect(timeout);
 
                         if(pipeclient.IsConnected)
                         {
@@ -126,7 +126,7 @@ namespace MiveLor
             }
             if(isOnServiceAliveEvent)
             {
-                OnServiceAlive?.Invoke(null, ret.ResponceCode != CommCommand.ResponceCodes.Service_Not_Start);
+                OnServiceAlive?.Invoke(null, ret.ResponceCode != CommCommand.ResponceCodes.NOSERVER);
             }
             return ret;
         }
@@ -205,25 +205,25 @@ namespace MiveLor
                 }
                 switch (CommCommand.GetNotifyCode(NotifyCode))
                 {
-                    case CommCommand.NotifyCodes.TaskInfoNotify:
+                    case CommCommand.NotifyCodes.TaskInfo:
                         {
                             TaskData task = TaskData.Deserialization(datas);
                             OnTaskInfoNotify?.Invoke(this, new TaskInfoNotifyEventArgs(task));
                         }
                         break;
-                    case CommCommand.NotifyCodes.StatusNotify:
+                    case CommCommand.NotifyCodes.TaskCondition:
                         {
                             int taskid = CommCommand.GetTaskID(NotifyCode);
                             TaskConditionData condition = TaskConditionData.Deserialization(datas);
                             OnChangeStatus?.Invoke(this, new TaskConditionNotifyEventArgs(taskid, condition));
                         }
                         break;
-                    case CommCommand.NotifyCodes.TaskRemoveNotify:
+                    case CommCommand.NotifyCodes.TaskRemoved:
                         {
                             OnTaskRemoved?.Invoke(this, CommCommand.GetTaskID(NotifyCode));
                         }
                         break;
-                    case CommCommand.NotifyCodes.ConfigurationNotify:
+                    case CommCommand.NotifyCodes.Configuration:
                         {
                             ConfigurationData config = ConfigurationData.Deserialization(datas);
                             OnConfigurationNotify?.Invoke(this, new ConfigurationNotifyEventArgs(config));
@@ -236,12 +236,12 @@ namespace MiveLor
                             OnDownloadNotify?.Invoke(this, new DownloadNotifyEventArgs(id, notifydata));
                         }
                         break;
-                    case CommCommand.NotifyCodes.StartServiceNotify:
+                    case CommCommand.NotifyCodes.StartService:
                         {
                             OnStartServiceNotify?.Invoke(this, new EventArgs());
                         }
                         break;
-                    case CommCommand.NotifyCodes.StopServiceNotify:
+                    case CommCommand.NotifyCodes.StopService:
                         {
                             OnStopServiceNotify?.Invoke(this, new EventArgs());
                         }

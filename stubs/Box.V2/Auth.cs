@@ -50,6 +50,20 @@ namespace Box.V2.Auth
 
         public event EventHandler<SessionAuthenticatedEventArgs> SessionAuthenticated;
 
+        /// <summary>Exchanges the code given at the authorize address for a new session.</summary>
+        public Task<OAuthSession> AuthenticateAsync(string authCode)
+        {
+            return Task.Run(() =>
+            {
+                if (string.IsNullOrWhiteSpace(authCode))
+                {
+                    throw BoxStore.Error(System.Net.HttpStatusCode.BadRequest, "invalid_grant", "Auth code is missing");
+                }
+                Session = OAuthSession.CreateNew();
+                return Session;
+            });
+        }
+
         public Task<OAuthSession> RefreshAccessTokenAsync(string accessToken)
         {
             return Task.Run(() =>
@@ -76,6 +90,15 @@ namespace Box.V2.Config
         public string ClientId { get; private set; }
         public string ClientSecret { get; private set; }
         public Uri RedirectUri { get; private set; }
+
+        /// <summary>
+        /// Where the user grants access. The stand-in has no sign-in page: any code entered
+        /// afterwards is accepted.
+        /// </summary>
+        public Uri AuthCodeUri
+        {
+            get { return new Uri(new Uri(BoxStore.Root + "/"), "authorize?response_type=code&client_id=" + Uri.EscapeDataString(ClientId ?? "")); }
+        }
     }
 }
 

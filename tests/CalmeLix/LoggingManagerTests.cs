@@ -52,6 +52,7 @@ namespace MiveLor.Tests.CalmeLix
             {
                 Config.LogFileLimitSize = limit;
                 Config.LogFileHistoryNums = history;
+                manager.GetLogHistoryFileList().ForEach(File.Delete);
             }
         }
     }
