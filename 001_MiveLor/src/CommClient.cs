@@ -85,7 +85,8 @@ namespace MiveLor
 
                             byte[] buffer = new byte[CommCommand.BUFFERLENGTHSIZE];
                             pipeclient.Read(buffer, 0, CommCommand.BUFFERLENGTHSIZE);
-                            int length = (int)CommCommand.GetUInt32Value(buffer, 0);
+                            // The length counts the length field itself.
+                            int length = (int)CommCommand.GetUInt32Value(buffer, 0) - CommCommand.BUFFERLENGTHSIZE;
 
                             if (length > 0)
                             {

@@ -128,7 +128,7 @@ namespace CalmeLix
 			sw.Start();
 
 			// Config is rebuilt on every login, which drops any region set earlier by CreateRoot.
-			Config = new AmazonS3Config() { ServiceURL = "https://@s3.amazonaws.com:443" };
+			Config = new AmazonS3Config() { ServiceURL = CalmeLix.Config.AWSServiceURL };
 			IAmazonS3 s3 = null;
 			bool isOK = true;
 			try
@@ -186,7 +186,7 @@ namespace CalmeLix
 			Stopwatch sw = new Stopwatch();
 			sw.Start();
 
-			Config = new AmazonS3Config() { ServiceURL = "https://@s3.amazonaws.com:443" };
+			Config = new AmazonS3Config() { ServiceURL = CalmeLix.Config.AWSServiceURL };
 			IAmazonS3 s3 = null;
 			bool isOK = true;
 			try
@@ -257,7 +257,7 @@ namespace CalmeLix
 
 			try
 			{
-				Config = new AmazonS3Config() { ServiceURL = "https://@s3.amazonaws.com:443" };
+				Config = new AmazonS3Config() { ServiceURL = CalmeLix.Config.AWSServiceURL };
 			}
 			catch (Exception ex)
 			{
@@ -309,7 +309,7 @@ namespace CalmeLix
 			Stopwatch sw = new Stopwatch();
 			sw.Start();
 
-			Config = new AmazonS3Config() { ServiceURL = "https://@s3.amazonaws.com:443" };
+			Config = new AmazonS3Config() { ServiceURL = CalmeLix.Config.AWSServiceURL };
 			IAmazonS3 s3 = null;
 			bool isOK = true;
 			try
@@ -420,7 +420,7 @@ namespace CalmeLix
 			Stopwatch sw = new Stopwatch();
 			sw.Start();
 
-			Config = new AmazonS3Config() { ServiceURL = "https://@s3.amazonaws.com:443" };
+			Config = new AmazonS3Config() { ServiceURL = CalmeLix.Config.AWSServiceURL };
 			// An empty region leaves the default endpoint; a non-empty name is resolved by the
 			// SDK, and UseClientRegion below makes the bucket be created in that region.
 			if (createBucketRegion.Length != 0)

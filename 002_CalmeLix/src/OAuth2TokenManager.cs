@@ -608,8 +608,9 @@ namespace CalmeLix
             Functions.TraceLog($"共有メモリーを作成\t({Name_MemoryMappedFile}\tsize {size}byte)");
 
             // 「Everyone」グループに対してフルアクセス権を与える
-            var mmfSecurity = new MemoryMappedFileSecurity();
-            mmfSecurity.AddAccessRule(new AccessRule<MemoryMappedFileRights>(@"everyone",
+            // The ACL exists on Windows only; elsewhere the memory is created without one.
+            var mmfSecurity = Environment.OSVersion.Platform == PlatformID.Win32NT ? new MemoryMappedFileSecurity() : null;
+            mmfSecurity?.AddAccessRule(new AccessRule<MemoryMappedFileRights>(@"everyone",
                             MemoryMappedFileRights.FullControl,
                             AccessControlType.Allow));
 
@@ -667,8 +668,9 @@ namespace CalmeLix
             Functions.TraceLog($"共有メモリー Mutex を作成\t({Name_TokenInfoMutex})");
 
             // 全てのアカウント(everyone) にミューテックスの操作を許可
-            var mutexSecurity = new MutexSecurity();
-            mutexSecurity.AddAccessRule(new MutexAccessRule(@"everyone", MutexRights.FullControl, AccessControlType.Allow));
+            // The ACL exists on Windows only; elsewhere the mutex is created without one.
+            var mutexSecurity = Environment.OSVersion.Platform == PlatformID.Win32NT ? new MutexSecurity() : null;
+            mutexSecurity?.AddAccessRule(new MutexAccessRule(@"everyone", MutexRights.FullControl, AccessControlType.Allow));
 
             for (int retryCount = 0; retryCount < 60; retryCount++)
             {

@@ -143,8 +143,8 @@ namespace TalreTix
 			{
 				DoWriteEventLog(new WriteEventLogEventArgs(TaskData.Name
 									, string.Format("バックアップスレッド起動エラー({0})", ex.Message)
-									, EventLogID.ERR_START_BACKUP));
-				DoChangeStatus(Statuses.TaskError);
+									, EventLogID.BackupFailed));
+				DoChangeStatus(Statuses.Error);
 				return false;
 			}
 			return true;
@@ -166,11 +166,11 @@ namespace TalreTix
 				// ステータス変更
 				if (trigger == StopTrigger.Remove)
 				{
-					DoChangeStatus(Statuses.TaskDelete);
+					DoChangeStatus(Statuses.Deleting);
 				}
 				else if (trigger != StopTrigger.Update)
 				{
-					DoChangeStatus(Statuses.OperationCancel);   // サービス停止時は変更しない
+					DoChangeStatus(Statuses.StopProcessing);   // サービス停止時は変更しない
 				}
 			}
 
@@ -572,7 +572,7 @@ namespace TalreTix
 									"バックアップタスク「{0}」の実行で、「{1}」のアップロードに失敗しましたが、バックアップを継続します。\nエラー[{2}]"
 									, TaskData.Name, Path.Combine(folder, filename)
 									, "アップロード元ファイル名にサポート外の文字が使用されているためアップロードできません")
-									, EventLogID.WRN_UPLOAD_TO_SERVER));
+									, EventLogID.UploadError));
 				return true;
 			}
 			return false;
@@ -620,7 +620,7 @@ namespace TalreTix
 						DoWriteEventLog(new WriteEventLogEventArgs(
 							string.Format("バックアップ先「{0}:{1}」の使用量は {2:F2}GB です。"
 								, TaskData.TargetAccount.AccountTitle, TaskData.TargetAccount.TargetName, backupUsedGigaByte),
-							EventLogID.WRN_OVER_USED_AMOUNT));
+							EventLogID.CloudUsedSpace));
 					}
 				}
 
@@ -656,7 +656,7 @@ namespace TalreTix
 						DoWriteEventLog(new WriteEventLogEventArgs(
 							string.Format("バックアップ先「{0}:{1}」の使用量は {2:F2}GB です。"
 								, TaskData.TargetAccount.AccountTitle, TaskData.TargetAccount.TargetName, backupUsedGigaByte),
-							EventLogID.WRN_OVER_USED_AMOUNT));
+							EventLogID.CloudUsedSpace));
 					}
 				}
 
@@ -685,23 +685,23 @@ namespace TalreTix
 
 					// 閾値を超えているかどうか
 					isOverCapacity = targetOnlyGigaByte > TaskData.ThresholdNotExistsFileCapacity;
-					if (isOverCapacity == true && !TaskData.Warning.HasFlag(Warnings.TargetOnlyCapacity))
+					if (isOverCapacity == true && !TaskData.Warning.HasFlag(Warnings.NotExistsFileCapacity))
 					{
 						DoWriteEventLog(new WriteEventLogEventArgs(
 							string.Format("バックアップ先「{0}:{1}」はバックアップ元より{2:F2}GB多く使用しています。"
 								, TaskData.TargetAccount.AccountTitle, TaskData.TargetAccount.TargetName, targetOnlyGigaByte),
-							EventLogID.WRN_TARGET_ONLY_CAPACITY_AMOUNT));
+							EventLogID.NotExistsFileCapacity));
 					}
 				}
 
 				// アカウント情報に保存
 				if (isOverCapacity == true)
 				{
-					TaskData.Warning |= Warnings.TargetOnlyCapacity;
+					TaskData.Warning |= Warnings.NotExistsFileCapacity;
 				}
 				else
 				{
-					TaskData.Warning &= ~Warnings.TargetOnlyCapacity;
+					TaskData.Warning &= ~Warnings.NotExistsFileCapacity;
 				}
 			}
 		}
@@ -803,7 +803,7 @@ namespace TalreTix
 		protected void TestCommQuality(ICloudStorage storage)
 		{
 			// ローカルドライブ以外
-			if (TaskData.TargetAccount.Type != AccountTypes.LocalDrive)
+			if (TaskData.TargetAccount.Type != AccountTypes.LocalPC)
 			{
 				Functions.TraceLog("回線状況確認 開始");
 				for (int i = 0; i < 3; i++)

@@ -284,7 +284,7 @@ namespace TalreTix
         /// </summary>
         /// <param name="msg">メッセージ</param>
         /// <param name="logid">イベントログに記録するエラーコード</param>
-        public BackupErrorException(string msg, EventLogID logid = EventLogID.EC_BACKUPABORT)
+        public BackupErrorException(string msg, EventLogID logid = EventLogID.BackupFailed)
             : base(msg)
         {
             // When the caller gives no code, EC_BACKUPABORT is used, so every BackupErrorException

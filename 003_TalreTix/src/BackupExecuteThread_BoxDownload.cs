@@ -41,7 +41,7 @@ namespace TalreTix
             TaskData.SetLastBackupTime(DateTime.Now, new DateTime(0));
 
             //周期モードの場合は、周期情報に開始時刻を保存しておく
-            if (TaskData.ScheduleClass == ScheduleClasses.Cycle)
+            if (TaskData.ScheduleClass == ScheduleClasses.Cyclic)
             {
                 // In cycle mode the next run is measured from this start, not from the end of the
                 // run.
@@ -49,7 +49,7 @@ namespace TalreTix
 
                 TaskData.SetNextBackupBeginTimeforCyclic();
             }
-            DoChangeStatus(Statuses.Exec);
+            DoChangeStatus(Statuses.Running);
             IsBackupError = false;
             IsBackupComplate = false;
 
@@ -96,7 +96,7 @@ namespace TalreTix
                 // バックアップ元の存在チェック
                 if (!Directory.Exists(TaskData.SourcePath))
                 {
-                    throw new BackupErrorException($"バックアップ元フォルダ ({TaskData.SourcePath}) が存在しない", EventLogID.BackupError);
+                    throw new BackupErrorException($"バックアップ元フォルダ ({TaskData.SourcePath}) が存在しない", EventLogID.BackupFailed);
                 }
 
                 // The token is disposed when the block ends, so nothing that captured it may
@@ -112,7 +112,7 @@ namespace TalreTix
                             // letting later calls fail on a null storage.
                             if (storage == null)
                             {
-                                throw new BackupErrorException($"{TaskData.TargetAccount.AccountTitle} ({TaskData.TargetAccount.ID}) ログインに失敗", EventLogID.BackupError);
+                                throw new BackupErrorException($"{TaskData.TargetAccount.AccountTitle} ({TaskData.TargetAccount.ID}) ログインに失敗", EventLogID.BackupFailed);
                             }
                             storage.AbortEvent = ThreadAbortEvent;
 
@@ -123,7 +123,7 @@ namespace TalreTix
                             var (isRoot, cloudRootID) = storage.IsRootExists(storage.RootInfo.Name);
                             if (isRoot == false)
                             {
-                                throw new BackupErrorException($"{TaskData.TargetAccount.RootTitle} ({TaskData.TargetAccount.TargetName}) が存在しない", EventLogID.BackupError);
+                                throw new BackupErrorException($"{TaskData.TargetAccount.RootTitle} ({TaskData.TargetAccount.TargetName}) が存在しない", EventLogID.BackupFailed);
                             }
 
                             // This runs before the timer starts, so its time is not counted in
@@ -147,7 +147,7 @@ namespace TalreTix
                                 BackupResult.BackupTime = Functions.SpeedMeasurement("バックアップ処理にかかった時間", 1,
                                     new Action(() =>
                                     {
-                                        if (TaskData.TargetAccount.BackupDirection == BackupDirection.DownloadOnly)
+                                        if (TaskData.TargetAccount.BackupDirection == BackupDirection.Download)
                                         {
                                             //ダウンロード処理
                                             DownloadTypeBackup(storage, cloudRootID);
@@ -185,11 +185,11 @@ namespace TalreTix
                     {
                         if (TaskData.TargetAccount.Type == AccountTypes.LocalPC)
                         {
-                            throw new BackupErrorException($"{TaskData.TargetAccount.AccountTitle}:バックアップ先ドライブ異常を検出", EventLogID.BackupError);
+                            throw new BackupErrorException($"{TaskData.TargetAccount.AccountTitle}:バックアップ先ドライブ異常を検出", EventLogID.BackupFailed);
                         }
                         else
                         {
-                            throw new BackupErrorException($"{TaskData.TargetAccount.AccountTitle} ({TaskData.TargetAccount.ID}):切断を検出", EventLogID.BackupError);
+                            throw new BackupErrorException($"{TaskData.TargetAccount.AccountTitle} ({TaskData.TargetAccount.ID}):切断を検出", EventLogID.BackupFailed);
                         }
                     }
 
@@ -204,14 +204,14 @@ namespace TalreTix
             catch (FatalErrorException e)
             {
                 IsBackupError = true;
-                DoWriteEventLog(new WriteEventLogEventArgs(TaskData.Name, e.Message, EventLogID.BackupError));
+                DoWriteEventLog(new WriteEventLogEventArgs(TaskData.Name, e.Message, EventLogID.BackupFailed));
                 DoChangeStatus(Statuses.Error);
             }
             catch (Exception e)
             {
                 Functions.TraceLog("Error\t" + e.Message + "\t" + e.StackTrace);
                 IsBackupError = true;
-                DoWriteEventLog(new WriteEventLogEventArgs(TaskData.Name, "原因不明なエラー:" + e.Message, EventLogID.BackupError));
+                DoWriteEventLog(new WriteEventLogEventArgs(TaskData.Name, "原因不明なエラー:" + e.Message, EventLogID.BackupFailed));
                 DoChangeStatus(Statuses.Error);
             }
             finally
@@ -241,7 +241,7 @@ namespace TalreTix
                     }
                     // バックアップ状態を保存
                     TaskData.SaveBackupWorkingFlags();
-                    DoChangeStatus(IsBackupError ? Statuses.Error : Statuses.Complate);
+                    DoChangeStatus(IsBackupError ? Statuses.Error : Statuses.Waiting);
                 }
             }
 
@@ -258,7 +258,7 @@ namespace TalreTix
             Functions.DebugLog("------ ダウンロード");
 
             // 共有タイプ
-            var isShareType = TaskData.TargetAccount.Type == AccountTypes.Share;
+            var isShareType = false;
 
             // クラウドのフォルダツリー作成
             SourceFolderTreeCloud sourceTree = SourceFolderTreeManager.CreateFolderTree(
@@ -289,18 +289,18 @@ namespace TalreTix
 
             if (IsFatalError)
             {
-                throw new BackupErrorException(strFatalErrorMessage, EventLogID.BackupError);
+                throw new BackupErrorException(strFatalErrorMessage, EventLogID.BackupFailed);
             }
 
             if (IsDisconnected)
             {
                 if (TaskData.TargetAccount.Type == AccountTypes.LocalPC)
                 {
-                    throw new BackupErrorException($"{TaskData.TargetAccount.AccountTitle}:バックアップ先ドライブ異常を検出", EventLogID.BackupError);
+                    throw new BackupErrorException($"{TaskData.TargetAccount.AccountTitle}:バックアップ先ドライブ異常を検出", EventLogID.BackupFailed);
                 }
                 else
                 {
-                    throw new BackupErrorException($"{TaskData.TargetAccount.AccountTitle} ({TaskData.TargetAccount.ID}):切断を検出", EventLogID.BackupError);
+                    throw new BackupErrorException($"{TaskData.TargetAccount.AccountTitle} ({TaskData.TargetAccount.ID}):切断を検出", EventLogID.BackupFailed);
                 }
             }
         }
@@ -317,7 +317,7 @@ namespace TalreTix
                 FileMonitoringInformation.Sides.Cloud,
                 storage,
                 sourceTree,
-                targetFolderInfo.GetRelativePath(),
+                targetFolderInfo.GetRelativePath(null),
                 targetFolderInfo.ItemID);
 
             string srcFullPath = sourceTree.GetFullPath();
@@ -366,7 +366,7 @@ namespace TalreTix
                     DoWriteEventLog(new WriteEventLogEventArgs(
                         $"バックアップタスク「{TaskData.Name}」の実行で、フォルダ「{dstFullPath}」の作成に失敗しましたが、バックアップを継続します。\n" +
                         $"エラー[{storage.LastErrorMessage}]",
-                        EventLogID.BackupCreateFileOrFolderError));
+                        EventLogID.CreateFolderError));
 
                     // このバックアップはスキップします
                     return;
@@ -404,7 +404,7 @@ namespace TalreTix
                     {
                         // A file whose information cannot be read stops the whole backup, unlike a
                         // failed download, which is only logged.
-                        throw new BackupErrorException($"ファイル「{finfo}」の情報を取得出来ません。", EventLogID.BackupError);
+                        throw new BackupErrorException($"ファイル「{finfo}」の情報を取得出来ません。", EventLogID.BackupFailed);
                     }
                     // Invalid entries are left out of the comparison, so they count neither as
                     // existing nor as local-only.
@@ -504,7 +504,7 @@ namespace TalreTix
             // 重複しないように存在チェック
             if (Directory.Exists(folderPath))
             {
-                throw new BackupErrorException($"クラウドフォルダー名「{cloudName}」は既にローカル上に存在します。フォルダー名を変更してください。", EventLogID.BackupError);
+                throw new BackupErrorException($"クラウドフォルダー名「{cloudName}」は既にローカル上に存在します。フォルダー名を変更してください。", EventLogID.BackupFailed);
             }
 
             try
@@ -658,7 +658,7 @@ namespace TalreTix
                                             $"バックアップタスク「{TaskData.Name}」の実行で、「{param.storage.PathCombine(srcFullPath, sourceFile.FileName)}」" +
                                              "のダウンロードに失敗しましたが、継続します。\n" +
                                             $"エラー[{param.storage.LastErrorMessage}]",
-                                            EventLogID.BackupCreateFileOrFolderError));
+                                            EventLogID.CreateFolderError));
                                     }
                                     else
                                     {

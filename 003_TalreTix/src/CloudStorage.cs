@@ -198,6 +198,48 @@ namespace TalreTix
 
 		}
 
+		public bool IsDisconnect => _IsDisconnect;
+
+		/// <summary>
+		/// Logs out of the service.
+		/// </summary>
+		public virtual void Dispose()
+		{
+			Logout();
+		}
+
+		#region アップロード・同期スレッド用 (このサービスにはないため未対応)
+		public virtual bool GetFolderAndFileList(StorageFolderInfo path, List<StorageFolderInfo> listFolder, List<StorageFileInfo> listFile, ManualResetEvent evCancel = null) => throw new NotSupportedException();
+		public virtual (bool, object) FileDownload(string srcpath, StorageFileInfo srcFileInfo, string distpath, string distname, bool isUpdate) => throw new NotSupportedException();
+		public virtual void DeleteOverdueFiles(DateTime date, int multiDeleteNums, ref bool isExistsMarkdFile, ref int deleteFileCount) => throw new NotSupportedException();
+		public List<StorageFolderInfo> GetRootList() => throw new NotSupportedException();
+		public void GetFolderAndFileList(StorageFolderInfo path, int? maxfile, Func<List<StorageFolderInfo>, List<StorageFileInfo>, bool> Function) => throw new NotSupportedException();
+		public List<StorageFolderInfo> GetFolderList(StorageFolderInfo info) => throw new NotSupportedException();
+		public List<StorageFileInfo> GetFileList(string path) => throw new NotSupportedException();
+		public bool IsThereSubFolder(StorageFolderInfo info) => throw new NotSupportedException();
+		public bool IsFolderExists(StorageFolderInfo info) => throw new NotSupportedException();
+		public bool IsFileExists((string fullpath, object ItemID) file, object historyId) => throw new NotSupportedException();
+		public int FileCountInFolder(StorageFolderInfo info, Action<int> progress) => throw new NotSupportedException();
+		public StorageFileInfo GetFileInfo((string fullpath, object ItemID) file, object historyId, bool isExtended = false) => throw new NotSupportedException();
+		public List<StorageFileInfo> GetBackupHistory((string fullpath, object ItemID) file) => throw new NotSupportedException();
+		public (bool, object) CreateFolder(string path, object parentID = null) => throw new NotSupportedException();
+		public (bool, object) FileUpload(string srcfolder, StorageFileInfo srcinfo, (string path, object parentID) distpath, int historyNums) => throw new NotSupportedException();
+		public bool FileUploadforUpdate(string srcfolder, StorageFileInfo srcinfo, (string path, object parentID) updatepath, (string path, object parentID) distpath, int historyNums) => throw new NotSupportedException();
+		public bool DeleteFolder((string fullpath, object FolderID) path) => throw new NotSupportedException();
+		public bool DeleteFolderExt((string fullpath, object FolderID) path, ref int delFolderCount, ref int delFileCount, int multiDeleteNums) => throw new NotSupportedException();
+		public bool DeleteFile((string fullpath, object ItemID) file, object historyId) => throw new NotSupportedException();
+		public void DeleteFiles(IReadOnlyCollection<(string fullpath, object ItemID)> filepaths, List<(string fullpath, object ItemID)> deletedFiles, List<string> errorpaths, List<string> errorMessages, int multiDeleteNums) => throw new NotSupportedException();
+		public int RenameFolder((string fullpath, object FolderID) path, string newname) => throw new NotSupportedException();
+		public int RenameFile((string fullpath, object ItemID) file, string newname) => throw new NotSupportedException();
+		public long GetUsedCapacity() => throw new NotSupportedException();
+		public long GetFolderSize((string fullpath, object folderId) path) => throw new NotSupportedException();
+		public long GetFileSize((string fullpath, object fileId) path) => throw new NotSupportedException();
+		public void SetNotExistsDateforFolder(string folder, DateTime date) => throw new NotSupportedException();
+		public void SetNotExistsDate(string file, DateTime date) => throw new NotSupportedException();
+		public DateTime? GetNotExistsDate(string path) => throw new NotSupportedException();
+		public Dictionary<string, string> GetMetaData((string fullpath, object ItemID) file) => throw new NotSupportedException();
+		#endregion
+
 		public void Abort()
 		{
 			if(AbortEvent != null)

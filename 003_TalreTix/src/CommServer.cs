@@ -145,10 +145,11 @@ namespace TalreTix
 
             byte[] buffer = new byte[BUFFER_SIZE];
 
-            PipeSecurity security = new PipeSecurity();
-            security.AddAccessRule(new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.NetworkSid, null), PipeAccessRights.FullControl, System.Security.AccessControl.AccessControlType.Deny));
-            security.AddAccessRule(new PipeAccessRule("Everyone", PipeAccessRights.ReadWrite, System.Security.AccessControl.AccessControlType.Allow));
-            security.AddAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().User, PipeAccessRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
+            // The ACL exists on Windows only; elsewhere the pipe is created without one.
+            PipeSecurity security = Environment.OSVersion.Platform == PlatformID.Win32NT ? new PipeSecurity() : null;
+            security?.AddAccessRule(new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.NetworkSid, null), PipeAccessRights.FullControl, System.Security.AccessControl.AccessControlType.Deny));
+            security?.AddAccessRule(new PipeAccessRule("Everyone", PipeAccessRights.ReadWrite, System.Security.AccessControl.AccessControlType.Allow));
+            security?.AddAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().User, PipeAccessRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
 
             //Thread Loop
             while (!IsThreadExit)
@@ -221,7 +222,7 @@ namespace TalreTix
                 CommCommand.CommandCodes cmdcode = CommCommand.GetCommandCode(buffer);
                 switch (cmdcode)
                 {
-                    case CommCommand.CommandCodes.GetTaskInfo:
+                    case CommCommand.CommandCodes.TaskInfo:
                         if (OnTaskInfo != null)
                         {
                             //
@@ -233,7 +234,7 @@ namespace TalreTix
                         }
                         break;
 
-                    case CommCommand.CommandCodes.SetTask:
+                    case CommCommand.CommandCodes.TaskRegist:
                         if (OnTaskRegist != null)
                         {
                             //
@@ -245,7 +246,7 @@ namespace TalreTix
                         }
                         break;
 
-                    case CommCommand.CommandCodes.DelTask:
+                    case CommCommand.CommandCodes.TaskRemove:
                         if (OnTaskRemove != null)
                         {
                             //
@@ -305,7 +306,7 @@ namespace TalreTix
                         }
                         break;
 
-                    case CommCommand.CommandCodes.GetVersion:
+                    case CommCommand.CommandCodes.GetServiceVersion:
                         //
                         // バージョン取得
                         //
@@ -350,7 +351,7 @@ namespace TalreTix
                         }
                         break;
 
-                    case CommCommand.CommandCodes.ReportFilesDownload: //ADD 2024/01/04 ダウンロード対応
+                    case CommCommand.CommandCodes.ReportFileDownload: //ADD 2024/01/04 ダウンロード対応
                         if (OnReportFileDownload != null)
                         {
                             //
@@ -363,7 +364,7 @@ namespace TalreTix
                         }
                         break;
 
-                    case CommCommand.CommandCodes.AppLogDownload: //ADD 2024/01/04 ダウンロード対応
+                    case CommCommand.CommandCodes.AppLogFileDownload: //ADD 2024/01/04 ダウンロード対応
                         if (OnAppLogFileDownload != null)
                         {
                             //
@@ -418,7 +419,7 @@ namespace TalreTix
                     //レスポンスをコピー
                     System.Buffer.BlockCopy(responce_buffer, 0, responce_data, pos, responce_buffer.Length);
 
-                    PipeStream.BeginWrite(responce_data, 0, responce_size, new AsyncCallback((x) =>
+                    IAsyncResult writeResult = PipeStream.BeginWrite(responce_data, 0, responce_size, new AsyncCallback((x) =>
                     {
                         try
                         {
@@ -433,6 +434,8 @@ namespace TalreTix
                             Functions.DebugLog("応答送信 / " + ex.Message, "ReceiveCallBack");
                         }
                     }), null);
+                    // 応答を送り終えてからパイプを閉じる
+                    writeResult.AsyncWaitHandle.WaitOne(1000);
                 }
             }
             catch (Exception exc)

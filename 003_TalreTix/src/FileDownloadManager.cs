@@ -50,7 +50,7 @@ namespace TalreTix
         {
             // If the source file does not exist, no copy is attempted and the final notification
             // still reports Success with progress 0.
-            DownloadNotifyData.DownloadNotifyStatus status = DownloadNotifyData.DownloadNotifyStatus.Success;
+            DownloadNotifyData.DownloadNotifyStatus status = DownloadNotifyData.DownloadNotifyStatus.Complate;
             int progress = 0;
             string message = "";
             if (File.Exists(srcfile))
@@ -59,7 +59,7 @@ namespace TalreTix
                 try
                 {
                     //notify Start
-                    status = DownloadNotifyData.DownloadNotifyStatus.Start;
+                    status = DownloadNotifyData.DownloadNotifyStatus.Ongoing;
                     // Sends the current status and progress every 200 ms from a timer thread; the
                     // values are read without locking, so a tick may show a slightly old progress.
                     tm = new System.Timers.Timer(200);
@@ -118,7 +118,7 @@ namespace TalreTix
                     if (sizeToCopy != 0)
                     {
                         //中断
-                        status = DownloadNotifyData.DownloadNotifyStatus.Stop;
+                        status = DownloadNotifyData.DownloadNotifyStatus.Abort;
                         try
                         {
                             File.Delete(distfile);
@@ -127,7 +127,7 @@ namespace TalreTix
                     }
                     else
                     {
-                        status = DownloadNotifyData.DownloadNotifyStatus.Success;
+                        status = DownloadNotifyData.DownloadNotifyStatus.Complate;
 
                         // 作成日時・更新日時・属性を復元する
                         try
@@ -217,7 +217,7 @@ namespace TalreTix
 
         private void FileZip(List<string> logFiles, string distfile, int downloadID, AutoResetEvent abortEvent)
         {
-            DownloadNotifyData.DownloadNotifyStatus status = DownloadNotifyData.DownloadNotifyStatus.Success;
+            DownloadNotifyData.DownloadNotifyStatus status = DownloadNotifyData.DownloadNotifyStatus.Complate;
             int progress = 0;
             string message = "";
 
@@ -228,7 +228,7 @@ namespace TalreTix
                 try
                 {
                     //notify Start
-                    status = DownloadNotifyData.DownloadNotifyStatus.Start;
+                    status = DownloadNotifyData.DownloadNotifyStatus.Ongoing;
                     tm = new System.Timers.Timer(200);
                     tm.Elapsed += (_, __) =>
                     {
@@ -271,7 +271,7 @@ namespace TalreTix
                     if (zipCount != logFiles.Count)
                     {
                         //中断
-                        status = DownloadNotifyData.DownloadNotifyStatus.Stop;
+                        status = DownloadNotifyData.DownloadNotifyStatus.Abort;
                         try
                         {
                             File.Delete(distfile);
@@ -280,7 +280,7 @@ namespace TalreTix
                     }
                     else
                     {
-                        status = DownloadNotifyData.DownloadNotifyStatus.Success;
+                        status = DownloadNotifyData.DownloadNotifyStatus.Complate;
                     }
 
                 }

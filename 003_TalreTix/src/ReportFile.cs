@@ -103,10 +103,12 @@ namespace TalreTix
                 DisposeEvent,
                 QueuePutEvent
             };
-            // WaitAny favours the lowest index, so a dispose signal ends the loop even while items
-            // remain queued, and they are never written.
-            while (WaitHandle.WaitAny(handles) != 0)
+            // A dispose signal ends the loop once the queue has been drained, so every message
+            // queued before Dispose is written.
+            int signaled;
+            do
             {
+                signaled = WaitHandle.WaitAny(handles);
                 // Drains the whole queue on each wake-up, because several SetData calls may
                 // collapse into one auto-reset signal.
                 for (; ;)
@@ -150,7 +152,7 @@ namespace TalreTix
                         Functions.TraceLog("レポートファイル書き込みエラー " + FilePath + " / " + e.Message);
                     }
                 }
-            }
+            } while (signaled != 0);
         }
 
         public void Dispose()

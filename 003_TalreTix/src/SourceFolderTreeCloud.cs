@@ -45,7 +45,7 @@ namespace TalreTix
                 {
                     return;
                 }
-                throw new BackupErrorException($"フォルダー「{FolderInfo.DirectoryName}」の情報を取得出来ません。({SourceFolderTreeManager.CloudStorage.LastErrorMessage})", EventLogID.INTERNAL_ERROR);
+                throw new BackupErrorException($"フォルダー「{FolderInfo.DirectoryName}」の情報を取得出来ません。({SourceFolderTreeManager.CloudStorage.LastErrorMessage})", EventLogID.Error);
             }
 
             // フォルダのみ繰り返し

@@ -58,7 +58,7 @@ namespace TalreTix
                                 folderID = LocalPCStorage.GetDirectoryID(item);
                                 // An ID of 0 means the ID lookup failed. It is raised as a backup
                                 // error so it passes through the generic catch below.
-                                if((ulong)folderID == 0)  throw new BackupErrorException($"フォルダー「{item}」の情報を取得出来ません。", EventLogID.INTERNAL_ERROR);
+                                if((ulong)folderID == 0)  throw new BackupErrorException($"フォルダー「{item}」の情報を取得出来ません。", EventLogID.Error);
                             }
                             StorageFolderInfo folderinfo = new StorageFolderInfo(FolderInfo, di, folderID);
                             SubFolders.Add(new SourceFolderTreeLocal(this, folderinfo, isCreateSubFolder));
@@ -80,7 +80,7 @@ namespace TalreTix
                             // バックアップ対象外の場合はnullが返される
                             if (fileinfo == null) {
                                 // A null result here is treated as an error that stops the backup.
-                                throw new BackupErrorException($"ファイル「{file}」の情報を取得出来ません。", EventLogID.INTERNAL_ERROR);
+                                throw new BackupErrorException($"ファイル「{file}」の情報を取得出来ません。", EventLogID.Error);
                             }
                             // シンボリックリンクで参照先ファイルがないなど
                             if (!fileinfo.IsInvalid)

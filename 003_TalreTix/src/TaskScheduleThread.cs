@@ -64,13 +64,13 @@ namespace TalreTix
                 // ※時刻順にしないと、バックオフ対象を待ち時間より先に起動してしまったりミスが発生する
                 foreach (var task in TaskDataList.OrderBy(x=> x.CreateTime)) {
                     // 待機、バックアップの場合
-                    if (task.Status == Statuses.Waiting || task.Status == Statuses.Backuping || task.Status == Statuses.BackOff) {
+                    if (task.Status == Statuses.Waiting || task.Status == Statuses.Running || task.Status == Statuses.Unexecuted) {
                         // This can fire on every poll while the time stays past; handlers must
                         // tolerate repeated calls.
                         if (task.MaintenanceBeginTime <= hm) {
                             OnMentenaceStart?.Invoke(this, task);
                         }
-                        if (task.ScheduleClass == ScheduleClasses.Date) {
+                        if (task.ScheduleClass == ScheduleClasses.FixedTime) {
                             // 指定時刻に起動する場合
                             if (task.BackupBeginTime <= hm) {
                                 // タスク配置へ通知

@@ -21,15 +21,26 @@ namespace Box.V2
         {
             Auth = new AuthRepository(config, new BoxService(new HttpRequestHandler()), new BoxJsonConverter(), session);
             FoldersManager = new BoxFoldersManager();
+            FilesManager = new BoxFilesManager();
         }
 
         public AuthRepository Auth { get; private set; }
         public BoxFoldersManager FoldersManager { get; private set; }
+        public BoxFilesManager FilesManager { get; private set; }
     }
 }
 
 namespace Box.V2.Managers
 {
+    public class BoxFilesManager
+    {
+        /// <summary>The file's content.</summary>
+        public Task<Stream> DownloadAsync(string id)
+        {
+            return Task.Run(() => (Stream)File.OpenRead(BoxStore.PathOf(id, false)));
+        }
+    }
+
     public class BoxFoldersManager
     {
         public Task<BoxFolder> GetInformationAsync(string id, IEnumerable<string> fields = null)

@@ -17,7 +17,8 @@ namespace Box.V2.Models
             {
                 return new BoxFolder { Id = BoxStore.IdOf(path), Type = "folder", Name = Path.GetFileName(path) };
             }
-            return new BoxFile { Id = BoxStore.IdOf(path), Type = "file", Name = Path.GetFileName(path) };
+            var info = new FileInfo(path);
+            return new BoxFile { Id = BoxStore.IdOf(path), Type = "file", Name = info.Name, Size = info.Length, ModifiedAt = info.LastWriteTimeUtc };
         }
     }
 
@@ -27,6 +28,8 @@ namespace Box.V2.Models
 
     public class BoxFile : BoxItem
     {
+        public long? Size { get; set; }
+        public DateTimeOffset? ModifiedAt { get; set; }
     }
 
     public class BoxCollection<T> where T : BoxItem

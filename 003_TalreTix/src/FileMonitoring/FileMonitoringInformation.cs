@@ -466,17 +466,17 @@ namespace TalreTix.FileMonitoring
 						// Only one name is stored per item. It is taken from the side that is the
 						// backup source, or for other directions from the priority side. On
 						// reload, that name is used for both sides.
-						if (account.BackupDirection == BackupDirection.LocalToCloud)
+						if (account.BackupDirection == BackupDirection.Upload)
 						{
 							name = item.Local.Name;
 						}
-						else if (account.BackupDirection == BackupDirection.CloudToLocal)
+						else if (account.BackupDirection == BackupDirection.Download)
 						{
 							name = item.Cloud.Name;
 						}
 						else
 						{
-							if (account.BackupDirPriority == BackupDirPriority.LocalFolder)
+							if (account.BackupDirPriority == BackupDirPriority.NAS)
 							{
 								name = item.Local.Name;
 							}
@@ -492,17 +492,17 @@ namespace TalreTix.FileMonitoring
 					foreach (FileMonitoringItem item in CurrentMonitoringList.FileMonitoringInfo)
 					{
 						string name = "";
-						if (account.BackupDirection == BackupDirection.LocalToCloud)
+						if (account.BackupDirection == BackupDirection.Upload)
 						{
 							name = item.Local.Name;
 						}
-						else if (account.BackupDirection == BackupDirection.CloudToLocal)
+						else if (account.BackupDirection == BackupDirection.Download)
 						{
 							name = item.Cloud.Name;
 						}
 						else
 						{
-							if (account.BackupDirPriority == BackupDirPriority.LocalFolder)
+							if (account.BackupDirPriority == BackupDirPriority.NAS)
 							{
 								name = item.Local.Name;
 							}
