@@ -117,7 +117,7 @@ namespace TalreTix
       {
         foreach (var name in key?.GetSubKeyNames() ?? new string[0])
         {
-          if (!name.StartsWith("TaskID:") || !int.TryParse(name.Substring(7), out int taskID))
+          if (!name.StartsWith("TaskID:", StringComparison.OrdinalIgnoreCase) || !int.TryParse(name.Substring(7), out int taskID))
           {
             continue;
           }

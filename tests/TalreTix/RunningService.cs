@@ -21,7 +21,7 @@ namespace MiveLor.Tests.Service
         private sealed class Service : global::TalreTix.TalreTix
         {
             public void Start() => OnStart(new string[0]);
-            public void Stop() => OnStop();
+            public void End() => OnStop();
         }
 
         public static readonly string EventLogFolder = Path.Combine(Path.GetTempPath(), "mivelor-eventlog");
@@ -98,7 +98,7 @@ namespace MiveLor.Tests.Service
             if (!isStopped)
             {
                 isStopped = true;
-                service.Stop();
+                service.End();
             }
         }
 
@@ -141,7 +141,7 @@ namespace MiveLor.Tests.Service
             var hive = Config.IsUseLocalMachineKey ? Microsoft.Win32.Registry.LocalMachine : Microsoft.Win32.Registry.CurrentUser;
             using (var key = hive.OpenSubKey(Config.RegKeySubPath, true))
             {
-                foreach (var name in key?.GetSubKeyNames().Where(x => x.StartsWith("TaskID:")) ?? new string[0])
+                foreach (var name in key?.GetSubKeyNames().Where(x => x.StartsWith("TaskID:", StringComparison.OrdinalIgnoreCase)) ?? new string[0])
                 {
                     key.DeleteSubKeyTree(name);
                 }
