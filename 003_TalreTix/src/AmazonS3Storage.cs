@@ -7,7 +7,7 @@ namespace TalreTix
 {
 	/// <summary>
 	/// Amazon S3 のストレージ
-	/// ルートはバケット
+	/// ルートはバケット、ファイルはオブジェクト (バージョニングで履歴を持つ)
 	/// </summary>
 	public class AmazonS3Storage : CloudStorage, ICloudStorage
 	{
@@ -37,6 +37,39 @@ namespace TalreTix
 				LastErrorMessage = ex.Message;
 				return (false, null);
 			}
+		}
+
+		/// <summary>
+		/// 存在しないことを見つけた日が date より前のオブジェクトを履歴ごと削除する
+		/// isExistsMarkdFile は日付の付いたオブジェクトが残っているか
+		/// </summary>
+		public override void DeleteOverdueFiles(DateTime date, int multiDeleteNums, ref bool isExistsMarkdFile, ref int deleteFileCount)
+		{
+			isExistsMarkdFile = false;
+			var request = new ListObjectsV2Request { BucketName = RootPath };
+			ListObjectsV2Response response;
+			do
+			{
+				response = Client.ListObjectsV2(request);
+				foreach (var item in response.S3Objects)
+				{
+					if (IsAbort) return;
+					DateTime? marked = TextToDateTime(Client.GetObjectMetadata(RootPath, item.Key).Metadata[NotExistsDateMetaName]);
+					if (marked == null) continue;
+					if (marked >= date)
+					{
+						isExistsMarkdFile = true;
+						continue;
+					}
+					var versions = Client.ListVersions(new ListVersionsRequest { BucketName = RootPath, Prefix = item.Key });
+					foreach (var version in versions.Versions.FindAll(x => x.Key == item.Key))
+					{
+						Client.DeleteObject(new DeleteObjectRequest { BucketName = RootPath, Key = item.Key, VersionId = version.VersionId });
+					}
+					deleteFileCount++;
+				}
+				request.ContinuationToken = response.NextContinuationToken;
+			} while (response.IsTruncated);
 		}
 	}
 }

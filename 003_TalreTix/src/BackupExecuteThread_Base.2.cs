@@ -192,8 +192,8 @@ namespace TalreTix
 				}
 				this.StopTrigger = trigger;
 
-				// バックアップ中止
-				if(CancelToken != null) CancelToken.Cancel();
+				// バックアップ中止 (処理を終えたスレッドのものは破棄済み)
+				try { CancelToken?.Cancel(); } catch (ObjectDisposedException) { }
 				ThreadAbortEvent.Set();
 				isStoppingBackup = true;
 			}

@@ -344,6 +344,11 @@ namespace TalreTix
 		#endregion
 
 		#region public テキスト⇔オブジェクト変換ロジック
+		/// <summary>
+		/// 存在しないことを見つけた日 (DateTimeToText の形式) を項目に付けるメタデータ名
+		/// </summary>
+		public const string NotExistsDateMetaName = "notexistsdate";
+
 		public static String DateTimeToText(DateTime date)
 		{
 			// Fixed 12-character form with a two-digit year and no milliseconds or time zone, so

@@ -19,6 +19,7 @@ namespace MiveLor.Tests.Client
 
         public void Dispose()
         {
+            StandIns.Use();
             BoxAccount.ClientID = "";
             BoxAccount.ClientSecret = "";
         }
@@ -59,8 +60,11 @@ namespace MiveLor.Tests.Client
         [Theory]
         [InlineData("radioButtonAmazonS3")]
         [InlineData("radioButtonMicrosoftAzure")]
-        public void ConnectionTestWithoutAServerReportsTheFailure(string type)
+        public void ConnectionTestWithTheStandInStoppedReportsNoAnswer(string type)
         {
+            // Nothing listens on port 1, as when the stand-ins are stopped.
+            Config.AWSServiceURL = "http://127.0.0.1:1";
+            Config.AzureBlobEndpoint = "http://127.0.0.1:1/{0}";
             var form = new CloudSettingForm(null);
             bool okEnabled = true, targetEnabled = true;
             using (var dialogs = new Dialogs().Then(DialogResult.OK))
@@ -79,6 +83,59 @@ namespace MiveLor.Tests.Client
             }
             Assert.False(okEnabled);
             Assert.False(targetEnabled);
+        }
+
+        [Theory]
+        [InlineData("radioButtonAmazonS3", AccountTypes.AmazonS3)]
+        [InlineData("radioButtonMicrosoftAzure", AccountTypes.MSAzure)]
+        public void ConnectionTestListsTheTargetsAndOKCreatesANewOne(string type, AccountTypes accountType)
+        {
+            StandIns.Use();
+            string listed = StandIns.UniqueName("listed");
+            StandIns.CreateRoot(accountType, Config.RootNamePrifix + listed);
+            string other = StandIns.UniqueName("other");
+            StandIns.CreateRoot(accountType, other);
+            string created = StandIns.UniqueName("created");
+            var account = StandIns.Account(accountType, "");
+            var form = new CloudSettingForm(null);
+            List<object> targets = null;
+            string wrongKeyMessage = null;
+            using (var dialogs = new Dialogs())
+            {
+                var result = Run(form, () =>
+                {
+                    Check(form, type);
+                    var control = Current(form);
+                    Find<TextBox>(control, "textBoxAccountID").Text = account.ID;
+                    if (accountType == AccountTypes.MSAzure)
+                    {
+                        Find<TextBox>(control, "textBoxAccountKey").Text = Convert.ToBase64String(new byte[64]);
+                        dialogs.Then(DialogResult.OK);
+                        Click(control, "buttonAccountTest");
+                        wrongKeyMessage = dialogs.Messages[0];
+                    }
+                    Find<TextBox>(control, "textBoxAccountKey").Text = account.Key;
+                    Click(control, "buttonAccountTest");
+                    targets = Find<ComboBox>(control, "comboBoxAccountTarget").Items.Cast<object>().ToList();
+                    Find<ComboBox>(control, "comboBoxAccountTarget").Text = created;
+                    dialogs.Then(DialogResult.Yes);
+                    Click(form, "buttonOK");
+                });
+                Assert.Equal(DialogResult.OK, result);
+                Assert.StartsWith(account.RootTitle + " \"" + created + "\" を作成しますがよろしいですか", dialogs.Messages.Last());
+            }
+            Assert.Contains(listed, targets);
+            Assert.DoesNotContain(other, targets);
+            Assert.Equal(created, form.ResultTarget.TargetName);
+            if (accountType == AccountTypes.AmazonS3)
+            {
+                Assert.Equal(Amazon.S3.VersionStatus.Enabled, StandIns.S3().GetBucketVersioning(Config.RootNamePrifix + created).VersioningConfig.Status);
+            }
+            else
+            {
+                Assert.Equal("接続テストに失敗しました。\nエラー内容：指定されている アクセスキー が一致しません。", wrongKeyMessage);
+                Assert.True(StandIns.Azure().GetContainerReference(Config.RootNamePrifix + created).Exists());
+            }
         }
 
         [Fact]
@@ -162,9 +219,11 @@ namespace MiveLor.Tests.Client
             Properties.Settings.Default.Reload();
             Assert.Equal(new[] { "s3", "local" }, Properties.Settings.Default.AccountDataList.ConvertAll(x => x.Name));
 
-            // Reopened, the list holds both; choosing one fills its control; delete removes it.
+            // Reopened, the list holds both; choosing one fills its control (and tests it against
+            // the S3 stand-in); delete removes it.
+            StandIns.Use();
             form = new CloudSettingForm(null);
-            using (var dialogs = new Dialogs().Then(DialogResult.OK).Then(DialogResult.OK))
+            using (var dialogs = new Dialogs().Then(DialogResult.OK))
             {
                 Run(form, () =>
                 {
@@ -180,7 +239,7 @@ namespace MiveLor.Tests.Client
                     Click(form, "buttonAccountDelete");
                     Assert.DoesNotContain("s3", names.Items.Cast<object>());
                 });
-                Assert.Equal("選択しているアカウント情報を削除しますか？", dialogs.Messages[1]);
+                Assert.Equal("選択しているアカウント情報を削除しますか？", Assert.Single(dialogs.Messages));
             }
             Properties.Settings.Default.Reload();
             Assert.Equal("local", Assert.Single(Properties.Settings.Default.AccountDataList).Name);
