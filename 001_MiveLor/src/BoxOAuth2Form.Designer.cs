@@ -38,7 +38,7 @@ namespace MiveLor
             this.textBoxAddress.Name = "textBoxAddress";
             this.textBoxAddress.ReadOnly = true;
             this.textBoxAddress.Size = new System.Drawing.Size(456, 19);
-            this.textBoxAddress.TabIndex = 0;
+            this.textBoxAddress.TabStop = false;
             // 
             // labelCode
             // 

@@ -287,7 +287,7 @@ namespace TalreTix
         public BackupErrorException(string msg, EventLogID logid = EventLogID.BackupFailed)
             : base(msg)
         {
-            // When the caller gives no code, EC_BACKUPABORT is used, so every BackupErrorException
+            // When the caller gives no code, BackupFailed is used, so every BackupErrorException
             // carries an event log code.
             LogID = logid;
         }

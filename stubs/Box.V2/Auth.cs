@@ -97,7 +97,7 @@ namespace Box.V2.Config
         /// </summary>
         public Uri AuthCodeUri
         {
-            get { return new Uri(new Uri(BoxStore.Root + "/"), "authorize?response_type=code&client_id=" + Uri.EscapeDataString(ClientId ?? "")); }
+            get { return new Uri(System.IO.Path.Combine(BoxStore.Root, "authorize")); }
         }
     }
 }
