@@ -145,8 +145,9 @@ namespace CalmeLix
                 // the deepest message is shown.
                 for (var e = ex; e != null; e = e.InnerException)
                 {
-                    _LastErrorMessage = GetExceptionText(e) ?? e.Message;
-                    if (GetExceptionText(e) != null)
+                    string text = GetExceptionText(e);
+                    _LastErrorMessage = text ?? e.Message;
+                    if (text != null)
                         break;
                 }
                 Functions.TraceLog(_LastErrorMessage, title);
