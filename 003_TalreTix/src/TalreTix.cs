@@ -23,6 +23,9 @@ namespace TalreTix
     private readonly List<TaskData> TaskList = new List<TaskData>();
     private readonly Dictionary<int, BackupExecuteThread_Base> TaskThreads = new Dictionary<int, BackupExecuteThread_Base>();
     private readonly Dictionary<int, ReportFile> ReportFiles = new Dictionary<int, ReportFile>();
+    // バックアップは一度に一つ。実行中のバックアップスレッドと、実行待ちのタスク (待つ前のステータス) の順番
+    private BackupExecuteThread_Base BackupThread;
+    private readonly List<(TaskData Task, Statuses Status, bool IsUserExec)> ReadyTasks = new List<(TaskData, Statuses, bool)>();
     private TaskScheduleThread ScheduleThread;
     private CommServer Server;
     private FileDownloadManager DownloadManager;
@@ -184,15 +187,25 @@ namespace TalreTix
     #region スレッド
     /// <summary>
     /// タスクのスレッド (バックアップ・クリーンアップ・メンテナンス) を起動する
-    /// 同じタスクのスレッドが動いている間は起動しない
+    /// 同じタスクのスレッドが動いている間や実行待ちの間は起動しない
+    /// 他のバックアップが実行中ならば、バックアップは実行待ちにする
     /// </summary>
     private bool StartTaskThread(TaskData task, bool isUserExec, bool isCleanup, bool isMaintenance)
     {
       lock (Lockobj)
       {
-        if (TaskThreads.ContainsKey(task.TaskID))
+        if (TaskThreads.ContainsKey(task.TaskID) || ReadyTasks.Exists(x => x.Task.TaskID == task.TaskID))
         {
           return false;
+        }
+        bool isBackup = !isCleanup && !isMaintenance;
+        if (isBackup && BackupThread != null)
+        {
+          // 実行待ちはサービスのメモリ上だけ (レジストリには書かない)
+          ReadyTasks.Add((task, task.Status, isUserExec));
+          task.Status = Statuses.Ready;
+          CommServer.SendNotify(new TaskConditionNotify(task));
+          return true;
         }
         if (isMaintenance)
         {
@@ -200,8 +213,9 @@ namespace TalreTix
         }
         var thread = new BackupExecuteThread_BoxDownload(OnEndBackup, OnEndThread, OnEndThread, OnChangeStatus, OnTaskRemoveComplate, OnWriteEventLog, OnWriteReportFile);
         TaskThreads.Add(task.TaskID, thread);
-        if (!isCleanup && !isMaintenance)
+        if (isBackup)
         {
+          BackupThread = thread;
           ReportFiles.Add(task.TaskID, new ReportFile(task.TaskID));
           WriteEventLog($"バックアップタスク「{task.Name}」を開始しました。", EventLogID.TaskStart, task.TaskID);
         }
@@ -238,6 +252,7 @@ namespace TalreTix
       List<BackupExecuteThread_Base> threads;
       lock (Lockobj)
       {
+        ReadyTasks.Clear();
         threads = TaskThreads.Values.ToList();
       }
       threads.ForEach(x => x.Stop(trigger));
@@ -261,6 +276,29 @@ namespace TalreTix
       }
     }
 
+    /// <summary>
+    /// 実行待ちから外し、待つ前のステータスに戻す
+    /// </summary>
+    /// <returns>外したタスク、実行待ちでなければ null</returns>
+    private TaskData RemoveReadyTask(int taskID)
+    {
+      lock (Lockobj)
+      {
+        int index = ReadyTasks.FindIndex(x => x.Task.TaskID == taskID);
+        if (index < 0)
+        {
+          return null;
+        }
+        var ready = ReadyTasks[index];
+        ReadyTasks.RemoveAt(index);
+        ready.Task.Status = ready.Status;
+        return ready.Task;
+      }
+    }
+
+    /// <summary>
+    /// スレッドの終了。バックアップが終わったら最初の実行待ちを起動する
+    /// </summary>
     private void EndThread(BackupExecuteThread_Base thread)
     {
       lock (Lockobj)
@@ -274,12 +312,23 @@ namespace TalreTix
           ReportFiles.Remove(thread.TaskID);
           report.Dispose();
         }
+        if (thread == BackupThread)
+        {
+          BackupThread = null;
+          if (ReadyTasks.Count > 0)
+          {
+            var next = ReadyTasks[0];
+            ReadyTasks.RemoveAt(0);
+            StartTaskThread(next.Task, next.IsUserExec, false, false);
+          }
+        }
       }
     }
 
     private void OnEndBackup(object sender, bool isBackupComplate)
     {
       var thread = (BackupExecuteThread_Base)sender;
+      thread.BackupResult.ResultLogout();
       if (isBackupComplate)
       {
         WriteEventLog($"バックアップタスク「{thread.TaskName}」が完了しました。", EventLogID.TaskComplate, thread.TaskID);
@@ -391,7 +440,8 @@ namespace TalreTix
         SetResponce(e.Responce, false, 0, "これ以上タスクを登録出来ません。");
         return;
       }
-      // 実行中ならば更新のため止める
+      // 実行中ならば更新のため止め、実行待ちならば外す
+      task.Status = RemoveReadyTask(task.TaskID)?.Status ?? task.Status;
       StopTaskThread(task.TaskID, StopTrigger.Update);
 
       SetSchedule(task, true);
@@ -419,6 +469,7 @@ namespace TalreTix
         SetResponce(e.Responce, false, e.TaskID, "タスクが見つかりません。");
         return;
       }
+      RemoveReadyTask(task.TaskID);
       StopTaskThread(task.TaskID, StopTrigger.Remove);
       if (!task.RemoveData())
       {
@@ -451,6 +502,13 @@ namespace TalreTix
 
     private void OnTaskStop(object sender, TaskEventArgs e)
     {
+      var ready = RemoveReadyTask(e.TaskID);
+      if (ready != null)
+      {
+        CommServer.SendNotify(new TaskConditionNotify(ready));
+        SetResponce(e.Responce, true, e.TaskID);
+        return;
+      }
       BackupExecuteThread_Base thread;
       lock (Lockobj)
       {
@@ -464,7 +522,7 @@ namespace TalreTix
     {
       lock (Lockobj)
       {
-        SetResponce(e.Responce, true, TaskList.FirstOrDefault(x => x.Status == Statuses.Running)?.TaskID ?? 0);
+        SetResponce(e.Responce, true, BackupThread?.TaskID ?? 0);
       }
     }
 
@@ -472,7 +530,7 @@ namespace TalreTix
     {
       lock (Lockobj)
       {
-        SetResponce(e.Responce, true, TaskList.Count(x => x.Status == Statuses.Ready));
+        SetResponce(e.Responce, true, ReadyTasks.Count);
       }
     }
 

@@ -192,6 +192,41 @@ namespace MiveLor.Tests.Service
         }
 
         [Fact]
+        public void ABackupDueWhileAnotherRunsWaitsUntilItEnds()
+        {
+            var silent = RunningService.SilentServer();
+            try
+            {
+                int first = Regist(RunningService.NewTask(new AmazonS3Account(Config.RootNamePrifix) { ID = "id", Key = "key", TargetName = "bucket" }, RunningService.NewFolder("source")));
+                int second = RegistLocal(out _);
+                int withdrawn = RegistLocal(out _);
+                Assert.Equal(CommCommand.ResponceCodes.OK, service.Send(new TaskStartCmd((uint)first)).ResponceCode);
+                Assert.Equal(CommCommand.ResponceCodes.OK, service.Send(new TaskStartCmd((uint)second)).ResponceCode);
+                service.WaitForStatus(second, Statuses.Ready);
+                Assert.Equal(1u, service.Send(new GetReadyTaskNumsCmd()).Value);
+                Assert.Equal((uint)first, service.Send(new GetRunningTaskCmd()).Value);
+                Assert.Equal(CommCommand.ResponceCodes.NG, service.Send(new TaskStartCmd((uint)second)).ResponceCode);
+                Assert.Equal(Statuses.Unexecuted, new TaskData(second).Status);
+
+                // A waiting task that is stopped goes back to the status it had and is not started.
+                Assert.Equal(CommCommand.ResponceCodes.OK, service.Send(new TaskStartCmd((uint)withdrawn)).ResponceCode);
+                service.WaitForStatus(withdrawn, Statuses.Ready);
+                Assert.Equal(CommCommand.ResponceCodes.OK, service.Send(new TaskStopCmd(withdrawn)).ResponceCode);
+                service.WaitForStatus(withdrawn, Statuses.Unexecuted);
+
+                Assert.Equal(CommCommand.ResponceCodes.OK, service.Send(new TaskStopCmd(first)).ResponceCode);
+                service.WaitForStatus(second, Statuses.Waiting);
+                Assert.Equal(new List<Statuses> { Statuses.Ready, Statuses.Running, Statuses.Waiting }, service.StatusesOf(second));
+                Assert.Equal(new List<Statuses> { Statuses.Ready, Statuses.Unexecuted }, service.StatusesOf(withdrawn));
+                Assert.Equal(0u, service.Send(new GetReadyTaskNumsCmd()).Value);
+            }
+            finally
+            {
+                silent.Stop();
+            }
+        }
+
+        [Fact]
         public void VersionSettingsConfigurationAndTokensAreAnswered()
         {
             var version = service.Send(new GetServiceVersionCmd());
