@@ -13,7 +13,7 @@ namespace MiveLor
         static void Main()
         {
             Config.LoadSettings();
-            OAuth2TokenManager.CreateManagerforApplication(null);
+            OAuth2TokenManager.CreateManagerforApplication(OnTokenInfoUpdate);
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
@@ -25,6 +25,14 @@ namespace MiveLor
                 CommClient.SendCommand(new GetConfigurationCmd());
                 form.ShowDialog();
             }
+        }
+
+        /// <summary>
+        /// トークン情報の変更をサービスに通知 (サービスがレジストリに保存する)
+        /// </summary>
+        private static void OnTokenInfoUpdate(object sender, TokenInfoUpdateEventArgs e)
+        {
+            CommClient.SendCommand(new TokenUpdateNotifyCmd(e.Guid));
         }
 
         private static void OnConfigurationNotify(object sender, ConfigurationNotifyEventArgs e)

@@ -27,6 +27,13 @@ namespace CalmeLix
         private const string Name_TokenInfoMutex = @"Global\MiveLorOAuth2TokenManagerTokenInfoMutex";
 
         /// <summary>
+        /// Windows 以外では名前付き共有メモリーがプロセス内だけなので、一時フォルダーのこのファイルで共有する
+        /// </summary>
+        private static string Path_MemoryMappedFile { get { return Path.Combine(Path.GetTempPath(), Name_MemoryMappedFile.Replace('\\', '_')); } }
+
+        private static bool IsWindows { get { return Environment.OSVersion.Platform == PlatformID.Win32NT; } }
+
+        /// <summary>
         /// データーサイズ (5 + トークン情報最大サイズ)
         /// </summary>
         private const int ItemSize = 1024;
@@ -121,7 +128,7 @@ namespace CalmeLix
             // 共有メモリーに接続
             try
             {
-                TokenMemoryMappedFile = MemoryMappedFile.OpenExisting(Name_MemoryMappedFile);
+                TokenMemoryMappedFile = IsWindows ? MemoryMappedFile.OpenExisting(Name_MemoryMappedFile) : MemoryMappedFile.CreateFromFile(Path_MemoryMappedFile, FileMode.Open);
             }
             catch (Exception ex)
             {
@@ -146,6 +153,10 @@ namespace CalmeLix
             {
                 TokenMemoryMappedFile.Dispose();
                 TokenMemoryMappedFile = null;
+                if (IsService && !IsWindows)
+                {
+                    File.Delete(Path_MemoryMappedFile);
+                }
             }
         }
         #endregion
@@ -609,7 +620,7 @@ namespace CalmeLix
 
             // 「Everyone」グループに対してフルアクセス権を与える
             // The ACL exists on Windows only; elsewhere the memory is created without one.
-            var mmfSecurity = Environment.OSVersion.Platform == PlatformID.Win32NT ? new MemoryMappedFileSecurity() : null;
+            var mmfSecurity = IsWindows ? new MemoryMappedFileSecurity() : null;
             mmfSecurity?.AddAccessRule(new AccessRule<MemoryMappedFileRights>(@"everyone",
                             MemoryMappedFileRights.FullControl,
                             AccessControlType.Allow));
@@ -621,7 +632,8 @@ namespace CalmeLix
                 {
                     try
                     {
-                        TokenMemoryMappedFile = MemoryMappedFile.CreateNew(Name_MemoryMappedFile,
+                        TokenMemoryMappedFile = !IsWindows ? MemoryMappedFile.CreateFromFile(Path_MemoryMappedFile, FileMode.Create, null, size) :
+                                                                            MemoryMappedFile.CreateNew(Name_MemoryMappedFile,
                                                                             size,
                                                                             MemoryMappedFileAccess.ReadWrite,
                                                                             MemoryMappedFileOptions.None,
@@ -669,7 +681,7 @@ namespace CalmeLix
 
             // 全てのアカウント(everyone) にミューテックスの操作を許可
             // The ACL exists on Windows only; elsewhere the mutex is created without one.
-            var mutexSecurity = Environment.OSVersion.Platform == PlatformID.Win32NT ? new MutexSecurity() : null;
+            var mutexSecurity = IsWindows ? new MutexSecurity() : null;
             mutexSecurity?.AddAccessRule(new MutexAccessRule(@"everyone", MutexRights.FullControl, AccessControlType.Allow));
 
             for (int retryCount = 0; retryCount < 60; retryCount++)
@@ -737,7 +749,8 @@ namespace CalmeLix
             {
                 if (!IsService)
                 {
-                    TokenInfoMutex = Mutex.OpenExisting(Name_TokenInfoMutex);
+                    // Mono の名前付き Mutex はプロセス内だけなので、アプリケーション側は自分で作る (プロセス間ではロックしない)
+                    TokenInfoMutex = IsWindows ? Mutex.OpenExisting(Name_TokenInfoMutex) : new Mutex(false, Name_TokenInfoMutex);
                 }
 
                 if (TokenInfoMutex is object)
