@@ -55,11 +55,12 @@ namespace MiveLor
                 // A saved account counts as tested without a login. LoginObj stays null, so folder
                 // selection stays disabled until the test is run again.
                 IsAccountTestPassed = true;
+                // The token is reset first, so a missing or unknown Guid leaves an empty token
+                // instead of the previous one.
+                Box_TokenInfo = new OAuth2TokenInfo();
                 Guid? Uuid = ((BoxAccount)CurrentAccount).TokenGuid;
                 if (Uuid != null)
                 {
-                    // If there is no Guid or no stored entry, Box_TokenInfo keeps its current
-                    // value here.
                     OAuth2Token? value = OAuth2TokenManager.GetEntry((Guid)Uuid, false);
                     if (value != null)
                     {
@@ -264,7 +265,7 @@ namespace MiveLor
                 MessageBox.Show("アカウント認証に必要な情報がありません。", Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
-            var OAuth2 = new BoxOAuth2Form(BoxAccount.ClientID, BoxAccount.ClientSecret);
+            using var OAuth2 = new BoxOAuth2Form(BoxAccount.ClientID, BoxAccount.ClientSecret);
             if (OAuth2.ShowDialog() == DialogResult.OK)
             {
                 // No expiry values are passed. The entry is only temporary until FixOAuth2Token
@@ -332,7 +333,7 @@ namespace MiveLor
         // ボタンフォルダー選択クリックイベント
         private void ButtonSelectFolder_Click(object sender, EventArgs e)
         {
-            var result = new BoxSelectFolderForm(LoginObj, textBoxFolderName.Text);
+            using var result = new BoxSelectFolderForm(LoginObj, textBoxFolderName.Text);
             if (result.ShowDialog(this) == DialogResult.OK)
             {
                 textBoxFolderName.Text = result.SelectFolder;

@@ -106,7 +106,7 @@ namespace MiveLor
         /// <param name="e"></param>
         private void ButtonSelectFolder_Click(object sender, EventArgs e)
         {
-            FolderBrowserDialog folder = new FolderBrowserDialog();
+            using FolderBrowserDialog folder = new FolderBrowserDialog();
 
             folder.Description = "バックアップ先フォルダー";
             folder.ShowNewFolderButton = true;

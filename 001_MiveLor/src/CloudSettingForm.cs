@@ -87,7 +87,7 @@ namespace MiveLor
                 // With a null account, CurrentAccountType keeps the enum's default value.
                 CurrentAccountType = account.Type;
                 AccountSettingCtrls[CurrentAccountType].SetAccountData(account);
-                var ad = Properties.Settings.Default.AccountDataList.FirstOrDefault(x => x.IsSameAccount(account));
+                var ad = Properties.Settings.Default.AccountDataList?.FirstOrDefault(x => x.IsSameAccount(account));
                 if (ad != null)
                 {
                     comboBoxAccountName.Text = ad.Name;
@@ -344,8 +344,8 @@ namespace MiveLor
                 //setting情報の取得
                 ResultTarget = AccountSettingCtrls[CurrentAccountType].ConfirmAccountSetting();
 
-                // アカウント名が指定されている場合はユーザー設定に保存
-                if (comboBoxAccountName.Text.Length > 0)
+                // アカウント名が指定されている場合はユーザー設定に保存 (設定が取得できなかった場合は保存しない)
+                if (comboBoxAccountName.Text.Length > 0 && ResultTarget != null)
                 {
                     bool changeableFlg = true;
                     var ad = Properties.Settings.Default.AccountDataList.FirstOrDefault(x =>x.Name == comboBoxAccountName.Text);

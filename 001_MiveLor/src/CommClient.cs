@@ -91,7 +91,11 @@ namespace MiveLor
                             if (length > 0)
                             {
                                 buffer = new byte[length];
-                                pipeclient.Read(buffer, 0, length);
+                                // 分かれて届いた応答も全部読む
+                                for (int read = 0, count = 1; read < length && count > 0; read += count)
+                                {
+                                    count = pipeclient.Read(buffer, read, length - read);
+                                }
 
                                 ret = ResponceData.Deserialization(buffer);
                             }
@@ -160,7 +164,8 @@ namespace MiveLor
                     {
                     }
 
-                    if (!IsThreadExit)
+                    // 接続できなかったときは読まない
+                    if (!IsThreadExit && PipeStream.IsConnected)
                     {
                         ReadEndEvent.Reset();
                         PipeStream.BeginRead(header, 0, header.Length, new AsyncCallback(ReceiveCallBack), header);
@@ -182,6 +187,7 @@ namespace MiveLor
             {
                 var length = PipeStream.EndRead(ar);
                 byte[] NotifyCode = (byte[])ar.AsyncState;
+                if (length < NotifyCode.Length) throw new Exception("通知コードを受信できなかった");
 
                 // 残りのデータも読み込む
                 byte[] datas = null;
@@ -189,20 +195,27 @@ namespace MiveLor
                 if (rest > 0)
                 {
                     datas = new byte[rest];
+                    int received = 0;
                     OptReadEvent = new ManualResetEvent(false);
                     PipeStream.BeginRead(datas, 0, datas.Length, new AsyncCallback((x) =>
                     {
                         try
                         {
-                            var c = PipeStream.EndRead(x);
+                            // 分かれて届いた残りも読み、全部受け取ったら知らせる
+                            for (var c = received = PipeStream.EndRead(x); c > 0 && received < rest; received += c)
+                            {
+                                c = PipeStream.Read(datas, received, rest - received);
+                            }
+                            OptReadEvent.Set();
                         }
                         catch (Exception ex)
                         {
                         }
-                        OptReadEvent.Set();
                         return;
                     }), null);
-                    OptReadEvent.WaitOne(1000);
+                    bool isReceived = OptReadEvent.WaitOne(1000) && received == rest;
+                    OptReadEvent.Dispose();
+                    if (!isReceived) throw new Exception("通知データを受信できなかった");
                 }
                 switch (CommCommand.GetNotifyCode(NotifyCode))
                 {

@@ -264,9 +264,8 @@ namespace CalmeLix
             catch (Exception ex)
             {
                 SetLoginError(ex, "BoxAccount.LoginUI");
-                // Exact type match; exceptions wrapped in AggregateException by Task.Wait do not
-                // hit this branch.
-                if (ex.GetType() == typeof(BoxSessionInvalidatedException))
+                // Also found inside the AggregateException that Task.Wait wraps it in.
+                if (IsInnerException(ex, typeof(BoxSessionInvalidatedException)) != null)
                 {
                     _LastErrorMessage = "無効なアカウント認証情報です。もう一度認証を行ってください。";
                 } else if (IsInnerException(ex, typeof(BoxException)) != null)

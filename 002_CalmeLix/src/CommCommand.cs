@@ -663,6 +663,7 @@ namespace CalmeLix
 				this.ProxyAuthEnable = GetValue<int>(key, "ProxyAuthEnable", 0) != 0;	
 				this.ProxyUser = GetValue<String>(key, "ProxyUser", "");
 				this.ProxyPassword = Functions.Decrypt(GetValue<String>(key, "ProxyPassword", ""));
+				key.Close();
 			}
 		}
 
@@ -670,7 +671,7 @@ namespace CalmeLix
 		{
 			try
 			{
-				return (Type)key.GetValue(entry);
+				return (Type)key.GetValue(entry, def);
 			}
 			catch (Exception)
 			{

@@ -13,6 +13,7 @@ namespace CalmeLix
         #region メンバー変数
         private FileStream LogoutStream { get; set; }
         private StreamWriter LogoutStreamWriter { get; set; }
+        private TextWriterTraceListener LogoutListener { get; set; }
         public string LogFilePath { get;  private set; }
         #endregion
 
@@ -107,9 +108,9 @@ namespace CalmeLix
 
             // トレースログ出力
             var uiLogListener = new TextWriterTraceListener(TextWriter.Synchronized(LogoutStreamWriter), "LogFile");
-            // Each Open adds another listener. Listeners from earlier opens stay in
-            // Trace.Listeners after LogClose disposes their writer.
+            // Each Open adds its listener, and LogClose removes it before disposing its writer.
             Trace.Listeners.Add(uiLogListener);
+            LogoutListener = uiLogListener;
 
             if (isNew)
             {
@@ -220,6 +221,11 @@ namespace CalmeLix
         #region ログ出力を終了する
         private void LogClose()
         {
+            if (LogoutListener != null)
+            {
+                Trace.Listeners.Remove(LogoutListener);
+                LogoutListener = null;
+            }
             if (LogoutStreamWriter != null)
             {
                 LogoutStreamWriter.Dispose();

@@ -318,6 +318,7 @@ namespace CalmeLix
                     catch (Exception ex)
                     {
                         Functions.TraceLog(ex.Message ?? "");
+                        info = null; // 書き込めなかった
                     }
                     finally
                     {
@@ -331,7 +332,7 @@ namespace CalmeLix
             {
                 Functions.TraceLog("LockError : " + ex.Message); // ロック失敗
             }
-            return info.Value;
+            return info ?? throw new InvalidOperationException("トークン情報を保存できませんでした。");
         }
 
         /// <summary>
@@ -340,6 +341,11 @@ namespace CalmeLix
         private static void WriteEntry(MemoryMappedViewAccessor accessor, int offset, OAuth2TokenInfo info, bool isSaveRegistory = true)
         {
             var bytes = info.Serialization();
+            if (bytes.Length > ItemSize - DataOffset)
+            {
+                // 次のエントリーに掛かるので書き込まない
+                throw new ArgumentException($"トークン情報が大きすぎる ({bytes.Length}byte)");
+            }
             accessor.Write(offset + 0, true);
             accessor.Write(offset + LengthOffset, bytes.Length);
             accessor.WriteArray(offset + DataOffset, bytes, 0, bytes.Length);
@@ -502,7 +508,7 @@ namespace CalmeLix
             {
                 if (guid == default(Guid))
                 {
-                    var accessor = TokenMemoryMappedFile.CreateViewAccessor();
+                    using (var accessor = TokenMemoryMappedFile.CreateViewAccessor())
                     for (int offset = 0; offset <= accessor.Capacity - ItemSize; offset += ItemSize)
                     {
                         if (accessor.ReadBoolean(offset) == false)
@@ -618,11 +624,11 @@ namespace CalmeLix
         {
             Functions.TraceLog($"共有メモリーを作成\t({Name_MemoryMappedFile}\tsize {size}byte)");
 
-            // 「Everyone」グループに対してフルアクセス権を与える
+            // 「Everyone」グループには、各ユーザーのクライアントが使う読み書きだけを許可する
             // The ACL exists on Windows only; elsewhere the memory is created without one.
             var mmfSecurity = IsWindows ? new MemoryMappedFileSecurity() : null;
             mmfSecurity?.AddAccessRule(new AccessRule<MemoryMappedFileRights>(@"everyone",
-                            MemoryMappedFileRights.FullControl,
+                            MemoryMappedFileRights.ReadWrite,
                             AccessControlType.Allow));
 
             for (int retryCount = 0; retryCount < 60; retryCount++)
@@ -747,8 +753,9 @@ namespace CalmeLix
             }
             else
             {
-                if (!IsService)
+                if (!IsService && TokenInfoMutex == null)
                 {
+                    // 一度開いたハンドルはスレッド間で共有し、DestroyManager で破棄する
                     // Mono の名前付き Mutex はプロセス内だけなので、アプリケーション側は自分で作る (プロセス間ではロックしない)
                     TokenInfoMutex = IsWindows ? Mutex.OpenExisting(Name_TokenInfoMutex) : new Mutex(false, Name_TokenInfoMutex);
                 }
@@ -781,11 +788,6 @@ namespace CalmeLix
             {
                 LockThreadID = -1; // for ReLock
                 if (TokenInfoMutex != null) TokenInfoMutex.ReleaseMutex();
-                if (!IsService && TokenInfoMutex is object)
-                {
-                    TokenInfoMutex.Dispose();
-                    TokenInfoMutex = null;
-                }
             }
         }
         #endregion

@@ -856,7 +856,7 @@ namespace CalmeLix
         public void ChangeStatus(Statuses status)
         {
             //設定画面で無効→IDLE に変わった場合、最終成功時刻がなければ未実行に戻す
-            if (status == Statuses.Unexecuted)
+            if (status == Statuses.Waiting)
             {
                 if (LastBackupStartTime.Ticks == 0)
                 {
@@ -1105,6 +1105,7 @@ namespace CalmeLix
             catch (Exception ex)
             {
                 Functions.DebugLog(Name + string.Format(":タスク情報不足 ({0})/ ", eppos) + ex.Message, "LoadData");
+                LastErrorMessage = ex.Message;
             }
             finally
             {

@@ -342,6 +342,10 @@ namespace TalreTix
 					delFolderCount = folderCount;
 					delFileCount = fileCount;
 				}
+				else
+				{
+					return false;	// 中断したので削除していない
+				}
 			}
 			catch (Exception ex)
 			{

@@ -282,9 +282,11 @@ namespace TalreTix
                     ExecuteDownloadBackup(storage, sourceTree, rootItemInfo);
                 }
                 catch (AbortException) { }
-
-                // 並列処理終わるのを待つ
-                Task.WaitAll(ExecProcessTask.Where(x => x != null).ToArray());
+                finally
+                {
+                    // 並列処理終わるのを待つ (エラーで抜けるときも、ストレージを破棄する前に待つ)
+                    Task.WaitAll(ExecProcessTask.Where(x => x != null).ToArray());
+                }
             }
 
             if (IsFatalError)
@@ -551,7 +553,7 @@ namespace TalreTix
                     throw new AbortException();
                 }
 
-                BackupResult.TotalFileCount++;
+                Interlocked.Increment(ref BackupResult.TotalFileCount);
 
                 //ファイル更新チェック＋処理制限拡張子＋ファイルサイズ制限
                 string logText = string.Empty;
@@ -562,7 +564,7 @@ namespace TalreTix
                     try
                     {
                         // ターゲット側にファイルが存在しない場合はここで例外が発生する
-                        targetFileInfo = dicFileName[sourceFile.FileName.ToUpper()];
+                        targetFileInfo = dicFileName[ConvertWindowsName(sourceFile.FileName).ToUpper()];
                         // A size difference forces a download even when the local copy is newer;
                         // with equal sizes, only a strictly newer cloud time triggers one.
                         if (sourceFile.Length != targetFileInfo.Length)
@@ -593,7 +595,7 @@ namespace TalreTix
                         exclusionFileLIst.Add(sourceFile);
                         // Excluded files are removed from the total counted above, so
                         // TotalFileCount covers only files eligible for download.
-                        BackupResult.TotalFileCount--;
+                        Interlocked.Decrement(ref BackupResult.TotalFileCount);
                         isDownload = false;
                     }
                     //ファイルサイズ制限判定
@@ -601,7 +603,7 @@ namespace TalreTix
                     {
                         logText = $"ファイルサイズ制限でダウンロードしない";
                         exclusionFileLIst.Add(sourceFile);
-                        BackupResult.TotalFileCount--;
+                        Interlocked.Decrement(ref BackupResult.TotalFileCount);
                         isDownload = false;
                     }
                 }));
@@ -630,11 +632,10 @@ namespace TalreTix
                         {
                             try
                             {
-                                string fileName = ConvertWindowsName(sourceFile.FileName, true);
-                                // The local name may differ from the cloud name when it holds
-                                // characters Windows forbids, so the check by cloud name above
-                                // will not find such a file on the next run and it is downloaded
-                                // again.
+                                // A cloud name holding characters Windows forbids is kept under
+                                // the same converted local name on every run, the name the check
+                                // above looks for.
+                                string fileName = ConvertWindowsName(sourceFile.FileName);
                                 var (res, strErrorMessage) = param.storage.FileDownload(
                                     srcFullPath,
                                     sourceFile,
@@ -651,7 +652,7 @@ namespace TalreTix
                                     if (IsBackupAbort == false)
                                     {
                                         // バックアップ先のみのファイル容量として記録しておく
-                                        BackupResult.TargetOnlyCapacity += sourceFile.Length;
+                                        Interlocked.Add(ref BackupResult.TargetOnlyCapacity, sourceFile.Length);
 
                                         Interlocked.Increment(ref BackupResult.FailedFileCount);
                                         DoWriteEventLog(new WriteEventLogEventArgs(
@@ -708,7 +709,7 @@ namespace TalreTix
         private List<StorageFolderInfo> CraeteTargetOnlyFolderList(BackupMethodParams param)
         {
             // Local subfolders whose names, ignoring case, have no match among the cloud subfolder
-            // names. Except also drops duplicate names, keeping the first.
+            // names made usable on Windows. Except also drops duplicate names, keeping the first.
             var result = param.targetFolderList
                 .Select(x =>
                 {
@@ -727,7 +728,7 @@ namespace TalreTix
                     {
                         throw new AbortException();
                     }
-                    return (name: x, value: (StorageFolderInfo)null);
+                    return (name: ConvertWindowsName(x), value: (StorageFolderInfo)null);
                 }), new TargetOnlyFolderListComparer())
                 .Select(a =>
                 {
@@ -777,7 +778,7 @@ namespace TalreTix
                     {
                         throw new AbortException();
                     }
-                    return (name: x, value: (StorageFileInfo)null);
+                    return (name: ConvertWindowsName(x), value: (StorageFileInfo)null);
                 }), new TargetOnlyFileLisComparer())
                 .Select(a =>
                 {
@@ -856,7 +857,7 @@ namespace TalreTix
                 // targetOnlyFileList must not be null at this point, even though the count above
                 // allows for it.
                 targetOnlyFileList.ForEach(x => result += x.Length);
-                BackupResult.TargetOnlyCapacity += result;
+                Interlocked.Add(ref BackupResult.TargetOnlyCapacity, result);
             }));
 
             return result;
@@ -867,11 +868,12 @@ namespace TalreTix
         private StorageFolderInfo FindTargetFolder(BackupMethodParams param, SourceFolderTree sourceFolder, StorageFolderInfo targetParentFolderInfo)
         {
             StorageFolderInfo targetSubFolderInfo = null;
-            targetSubFolderInfo = param.targetFolderList.FirstOrDefault(s => string.Compare(s.DirectoryName, sourceFolder.FolderName, true) == 0);
+            // Windowsで使える名前にして探すので、前回作ったフォルダが見つかる
+            var folderName = ConvertWindowsName(sourceFolder.FolderName);
+            targetSubFolderInfo = param.targetFolderList.FirstOrDefault(s => string.Compare(s.DirectoryName, folderName, true) == 0);
             if (targetSubFolderInfo == null)
             {
                 // 対象側のサブフォルダの中から見つからない場合は、Windowsで使える名前にした未作成のフォルダ情報を作る
-                var folderName = ConvertWindowsName(sourceFolder.FolderName, true);
                 targetSubFolderInfo = new StorageFolderInfo(targetParentFolderInfo, folderName, null);
             }
             return targetSubFolderInfo;

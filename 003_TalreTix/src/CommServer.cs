@@ -172,11 +172,13 @@ namespace TalreTix
                     }
                     catch (Exception) { } //ADD 2024/01/04 待ち受けタイムアウトを握りつぶしておかないと、中断した場合に OperationCanceledException が発生して終了しなくなってしまう
 
-                    if (!IsThreadExit)
+                    // 接続できなかったときは読まない
+                    if (!IsThreadExit && PipeStream.IsConnected)
                     {
                         ReadEndEvent.Reset();
-                        PipeStream.BeginRead(buffer, 0, buffer.Length, new AsyncCallback(ReceiveCallBack), buffer);
-                        ReadEndEvent.WaitOne(1000);
+                        IAsyncResult readResult = PipeStream.BeginRead(buffer, 0, buffer.Length, new AsyncCallback(ReceiveCallBack), buffer);
+                        // 受信したコマンドは、処理して応答を返し終わるまでこのパイプで待つ
+                        if (!ReadEndEvent.WaitOne(1000) && readResult.IsCompleted) ReadEndEvent.WaitOne();
                     }
                 }
             }
@@ -193,6 +195,7 @@ namespace TalreTix
             {
                 int size = PipeStream.EndRead(ar);
                 byte[] buffer = (byte[])ar.AsyncState;
+                if (size < buffer.Length) throw new Exception("コマンドを受信できなかった");
 
                 //追加で受け取るデータ長
                 byte[] data_buffer = null;
@@ -203,17 +206,23 @@ namespace TalreTix
                 {
                     data_buffer = new byte[data_length];
 
-                    ManualResetEvent OptReadEvent = new ManualResetEvent(false);
+                    int received = 0;
+                    using ManualResetEvent OptReadEvent = new ManualResetEvent(false);
                     PipeStream.BeginRead(data_buffer, 0, data_buffer.Length, new AsyncCallback((x) =>
                     {
                         try
                         {
-                            PipeStream.EndRead(x);
+                            // 分かれて届いた残りも読み、全部受け取ったら知らせる
+                            for (int count = received = PipeStream.EndRead(x); count > 0 && received < data_length; received += count)
+                            {
+                                count = PipeStream.Read(data_buffer, received, data_length - received);
+                            }
+                            OptReadEvent.Set();
                         }
                         catch (Exception) { } //ADD 2024/01/04 待ち受けタイムアウトを握りつぶしておかないと、中断した場合に OperationCanceledException が発生して終了しなくなってしまう
-                        OptReadEvent.Set();
                     }), null);
-                    OptReadEvent.WaitOne(1000);
+                    // 全部届かなかったコマンドは実行しない
+                    if (!OptReadEvent.WaitOne(1000) || received < data_length) throw new Exception("追加データを受信できなかった");
                 }
 
                 ResponceData responce = null;

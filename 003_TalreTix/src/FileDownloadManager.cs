@@ -49,7 +49,7 @@ namespace TalreTix
         private void FileCopy(string srcfile, string distfile, int downloadID, AutoResetEvent abortEvent)
         {
             // If the source file does not exist, no copy is attempted and the final notification
-            // still reports Success with progress 0.
+            // reports Error.
             DownloadNotifyData.DownloadNotifyStatus status = DownloadNotifyData.DownloadNotifyStatus.Complate;
             int progress = 0;
             string message = "";
@@ -161,11 +161,17 @@ namespace TalreTix
                     }
                 }
             }
+            else
+            {
+                status = DownloadNotifyData.DownloadNotifyStatus.Error;
+                message = "報告書ファイルがありません。";
+            }
             // Removal happens before the final notify, so a DownloadStop arriving afterward finds
             // no entry and is swallowed by its catch.
             lock (StopEventDic)
             {
                 StopEventDic.Remove(downloadID);
+                abortEvent.Dispose();
             }
             CommServer.SendNotify(new DownloadNotify(downloadID, new DownloadNotifyData(status, progress, message)));
         }
@@ -248,7 +254,8 @@ namespace TalreTix
                     catch (Exception) { }
 
                     int zipCount = 0;
-                    using (ZipArchive archive = ZipFile.Open(distfile, ZipArchiveMode.Create))
+                    // 既にあるファイルは、報告書のコピーと同じく上書きする
+                    using (ZipArchive archive = new ZipArchive(new FileStream(distfile, FileMode.Create), ZipArchiveMode.Create))
                     {
                         foreach (var file in logFiles)
                         {
@@ -308,6 +315,7 @@ namespace TalreTix
             lock (StopEventDic)
             {
                 StopEventDic.Remove(downloadID);
+                abortEvent.Dispose();
             }
             CommServer.SendNotify(new DownloadNotify(downloadID, new DownloadNotifyData(status, progress, message)));
         }

@@ -120,7 +120,15 @@ namespace TalreTix
                 {
                     foreach (var folder in folders)
                     {
-                        SubFolders.Add(new FolderTree(this, System.IO.Path.GetFileName(folder), IlligalFileNameCodeChecker, isCreateSubFolder, AbortEvent));
+                        // 読めないフォルダは飛ばして、残りを続ける
+                        try
+                        {
+                            SubFolders.Add(new FolderTree(this, System.IO.Path.GetFileName(folder), IlligalFileNameCodeChecker, isCreateSubFolder, AbortEvent));
+                        }
+                        catch (Exception e)
+                        {
+                            Functions.TraceLog("フォルダの情報取得に失敗[" + folder + "] / " + e.Message + ":CreateFileList");
+                        }
                         // After an abort the lists stay partial and SubFolders is non-null, so a
                         // later call will not finish them.
                         if (AbortEvent.WaitOne(0))
@@ -139,7 +147,15 @@ namespace TalreTix
                         // keeps every file.
                         if (IlligalFileNameCodeChecker?.Invoke(file) != true)
                         {
-                            FileList.Add(new StorageFileInfo(new System.IO.FileInfo(file)));
+                            // 読めないファイルは飛ばして、残りを続ける
+                            try
+                            {
+                                FileList.Add(new StorageFileInfo(new System.IO.FileInfo(file)));
+                            }
+                            catch (Exception e)
+                            {
+                                Functions.TraceLog("ファイルの情報取得に失敗[" + file + "] / " + e.Message + ":CreateFileList");
+                            }
                         }
                         if (AbortEvent.WaitOne(0))
                         {

@@ -173,6 +173,8 @@ namespace TalreTix
                 // because the thread reference is cleared.
                 this.FileWriteThread.Join();
                 this.FileWriteThread = null;
+                this.QueuePutEvent.Dispose();
+                this.DisposeEvent.Dispose();
             }
         }
 

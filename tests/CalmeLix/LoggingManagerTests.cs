@@ -37,7 +37,9 @@ namespace MiveLor.Tests.CalmeLix
                 manager = new LoggingManager();
                 manager.Init();
                 Functions.TraceLog(new string('x', 300));
+                int listeners = System.Diagnostics.Trace.Listeners.Count;
                 manager.Switching();
+                Assert.Equal(listeners, System.Diagnostics.Trace.Listeners.Count);
                 Functions.TraceLog("after rotation");
                 manager.Dispose();
 

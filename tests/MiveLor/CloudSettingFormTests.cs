@@ -57,6 +57,15 @@ namespace MiveLor.Tests.Client
             Assert.Equal(folder, form.ResultTarget.TargetName);
         }
 
+        [Fact]
+        public void AnAccountOpensBeforeAnyAccountListIsSaved()
+        {
+            Properties.Settings.Default.AccountDataList = null;
+            var form = new CloudSettingForm(new LocalPCAccount { TargetName = Path.GetTempPath() });
+            Assert.Equal(DialogResult.OK, Run(form, () => Click(form, "buttonOK")));
+            Assert.Equal(Path.GetTempPath(), form.ResultTarget.TargetName);
+        }
+
         [Theory]
         [InlineData("radioButtonAmazonS3")]
         [InlineData("radioButtonMicrosoftAzure")]

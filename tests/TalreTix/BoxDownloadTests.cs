@@ -26,6 +26,7 @@ namespace MiveLor.Tests.Service
             Write("Backup/sub/b.txt", "second");
             Write("Backup/sub/deeper/c.txt", "third");
             Write("Backup/skip.tmp", "excluded");
+            Write("Backup/a:b/d?.txt", "fourth");
             File.WriteAllBytes(Path.Combine(cloud, "Backup", "big.bin"), new byte[2 * 1024 * 1024]);
             Directory.CreateDirectory(Path.Combine(local, "localfolder"));
             File.WriteAllText(Path.Combine(local, "local.txt"), "local only");
@@ -99,6 +100,9 @@ namespace MiveLor.Tests.Service
             Assert.Equal(Statuses.Waiting, Run(task).Status);
             Assert.Equal("changed", File.ReadAllText(Path.Combine(local, "a.txt")));
             Assert.Equal("SECOND", File.ReadAllText(b));
+            // A name that Windows forbids is kept under one usable name, run after run.
+            Assert.Equal(new[] { Path.Combine(local, "a_b") }, Directory.GetDirectories(local, "a_b*"));
+            Assert.Equal(new[] { Path.Combine(local, "a_b", "d_.txt") }, Directory.GetFiles(Path.Combine(local, "a_b")));
 
             // With auto delete, what only the local folder holds is removed.
             task.IsAutoDelete = true;
@@ -106,6 +110,7 @@ namespace MiveLor.Tests.Service
             Assert.False(File.Exists(Path.Combine(local, "local.txt")));
             Assert.False(Directory.Exists(Path.Combine(local, "localfolder")));
             Assert.True(File.Exists(Path.Combine(local, "a.txt")));
+            Assert.Equal("fourth", File.ReadAllText(Path.Combine(local, "a_b", "d_.txt")));
         }
 
         [Theory]

@@ -240,6 +240,18 @@ namespace MiveLor.Tests.Service
             Assert.Equal(3128, saved.ProxyPort);
             Assert.Equal(new Uri("http://127.0.0.1:3128/"), ((System.Net.WebProxy)System.Net.WebRequest.DefaultWebProxy).Address);
             Assert.Equal(System.Diagnostics.ProcessPriorityClass.BelowNormal, System.Diagnostics.Process.GetCurrentProcess().PriorityClass);
+
+            // Settings that arrive in pieces are read whole before they are saved.
+            settings.ProxyPort = 8080;
+            System.Threading.Thread.Sleep(100);
+            using (var pipe = new System.IO.Pipes.NamedPipeClientStream(".", "MiveLorServerPipe", System.IO.Pipes.PipeDirection.InOut))
+            {
+                pipe.Connect(5000);
+                global::MiveLor.Tests.Client.CommClientTests.WriteInPieces(pipe, new SetCommonSettingsCmd(settings).DataBuffer, 20);
+                Assert.Equal(CommCommand.BUFFERLENGTHSIZE, pipe.Read(new byte[CommCommand.BUFFERLENGTHSIZE], 0, CommCommand.BUFFERLENGTHSIZE));
+            }
+            saved.LoadData();
+            Assert.Equal(8080, saved.ProxyPort);
             service.Send(new SetCommonSettingsCmd(new CommonSettings()));
             Assert.Null(System.Net.WebRequest.DefaultWebProxy);
 
@@ -287,7 +299,9 @@ namespace MiveLor.Tests.Service
             Assert.Equal(DownloadNotifyData.DownloadNotifyStatus.Complate, end.NotifyData.Status);
             Assert.Equal(File.ReadAllText(global::TalreTix.ReportFile.ReportFileName(taskID)), File.ReadAllText(copy));
 
+            // The logs are zipped over a file that is already there.
             string zip = Path.Combine(folder, "logs.zip");
+            File.WriteAllText(zip, "old");
             responce = service.Send(new AppLogFileDownloadCmd(zip));
             end = service.WaitFor<DownloadNotifyEventArgs>(x => x.DownloadID == (int)responce.Value && x.NotifyData.Status != DownloadNotifyData.DownloadNotifyStatus.Ongoing);
             Assert.Equal(DownloadNotifyData.DownloadNotifyStatus.Complate, end.NotifyData.Status);
