@@ -555,6 +555,9 @@ namespace TalreTix
 
                 Interlocked.Increment(ref BackupResult.TotalFileCount);
 
+                // ローカルに保存する名前
+                string localName = LocalName(sourceFile.FileName, param.sourceTree.FileList.Select(x => x.FileName));
+
                 //ファイル更新チェック＋処理制限拡張子＋ファイルサイズ制限
                 string logText = string.Empty;
                 bool isDownload = true;
@@ -564,7 +567,7 @@ namespace TalreTix
                     try
                     {
                         // ターゲット側にファイルが存在しない場合はここで例外が発生する
-                        targetFileInfo = dicFileName[ConvertWindowsName(sourceFile.FileName).ToUpper()];
+                        targetFileInfo = dicFileName[localName.ToUpper()];
                         // A size difference forces a download even when the local copy is newer;
                         // with equal sizes, only a strictly newer cloud time triggers one.
                         if (sourceFile.Length != targetFileInfo.Length)
@@ -635,7 +638,7 @@ namespace TalreTix
                                 // A cloud name holding characters Windows forbids is kept under
                                 // the same converted local name on every run, the name the check
                                 // above looks for.
-                                string fileName = ConvertWindowsName(sourceFile.FileName);
+                                string fileName = localName;
                                 var (res, strErrorMessage) = param.storage.FileDownload(
                                     srcFullPath,
                                     sourceFile,
@@ -869,7 +872,7 @@ namespace TalreTix
         {
             StorageFolderInfo targetSubFolderInfo = null;
             // Windowsで使える名前にして探すので、前回作ったフォルダが見つかる
-            var folderName = ConvertWindowsName(sourceFolder.FolderName);
+            var folderName = LocalName(sourceFolder.FolderName, param.sourceTree.SubFolders.Select(x => x.FolderName));
             targetSubFolderInfo = param.targetFolderList.FirstOrDefault(s => string.Compare(s.DirectoryName, folderName, true) == 0);
             if (targetSubFolderInfo == null)
             {
@@ -877,6 +880,14 @@ namespace TalreTix
                 targetSubFolderInfo = new StorageFolderInfo(targetParentFolderInfo, folderName, null);
             }
             return targetSubFolderInfo;
+        }
+        /// <summary>
+        /// Windowsで使える名前。変換した名前が同じフォルダーの別のクラウドの名前と重なるときだけ、日時を付けて避ける
+        /// </summary>
+        private string LocalName(string name, IEnumerable<string> cloudNames)
+        {
+            string newName = ConvertWindowsName(name);
+            return ConvertWindowsName(name, newName != name && cloudNames.Any(x => string.Compare(x, newName, true) == 0));
         }
         /// <summary>
         /// Windowsで使えない名前を修正する
