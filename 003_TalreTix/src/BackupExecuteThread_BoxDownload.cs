@@ -636,8 +636,9 @@ namespace TalreTix
                             try
                             {
                                 // A cloud name holding characters Windows forbids is kept under
-                                // the same converted local name on every run, the name the check
-                                // above looks for.
+                                // the same converted local name on every run (LocalName adds a
+                                // time only where it meets another cloud name), the name the
+                                // check above looks for.
                                 string fileName = localName;
                                 var (res, strErrorMessage) = param.storage.FileDownload(
                                     srcFullPath,
