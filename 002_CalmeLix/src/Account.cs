@@ -63,8 +63,8 @@ namespace CalmeLix
             var dic = new Dictionary<string, string>();
             if (!string.IsNullOrEmpty(extdata))
             {
-                var sup = extdata.Split('\t');
-                foreach (var s in sup)
+                var pairs = extdata.Split('\t');
+                foreach (var s in pairs)
                 {
                     var kv = s.Split('=');
                     if (kv.Count() == 2)
@@ -84,8 +84,8 @@ namespace CalmeLix
         {
             if (!string.IsNullOrEmpty(extdata))
             {
-                var sup = extdata.Split(new[] { '\t' });
-                foreach (var s in sup)
+                var pairs = extdata.Split(new[] { '\t' });
+                foreach (var s in pairs)
                 {
                     var kv = s.Split('=');
                     if (kv.Count() == 2 && kv[0] == key)

@@ -541,7 +541,7 @@ namespace CalmeLix
 				// both exact types checked above.
 				Amazon.Runtime.AmazonServiceException aex = (Amazon.Runtime.AmazonServiceException)ex;
 				Functions.TraceLog(prifixspace + "ErrorType : " + aex.ErrorType.ToString());
-				Functions.TraceLog(prifixspace + "ErrorCode : " + (aex.ErrorCode == null ? "null" : aex.ErrorCode.ToString()));
+				Functions.TraceLog(prifixspace + "ErrorCode : " + (aex.ErrorCode == null ? "null" : aex.ErrorCode));
 				Functions.TraceLog(prifixspace + "StatusCode : " + aex.StatusCode.ToString());
 			}
 			// Recursion ends when InnerException is null, through the check at the top.

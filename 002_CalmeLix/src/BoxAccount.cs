@@ -93,7 +93,7 @@ namespace CalmeLix
         /// <summary>
         /// Seconds given to each Box API call through TaskWaiting.
         /// </summary>
-        private const int TimeOutSecondes = 15;
+        private const int TimeOutSeconds = 15;
         // タイムアウト(timeout秒)付きタスク待機メソッド
         // task==タスク, timeout==タイムアウト時間(秒)
         private void TaskWaiting(Task task, int timeout = 0, CancellationTokenSource cancel = null)
@@ -126,7 +126,7 @@ namespace CalmeLix
             {
                 var httpClient = new BoxService(new HttpRequestHandler());
                 var config = new BoxConfig(ClientID, ClientSecret, null);
-                var boxJWT = new BoxJsonConverter();
+                var converter = new BoxJsonConverter();
 
                 var token = GetOAuth2Token(false);
                 if (token != null)
@@ -134,19 +134,19 @@ namespace CalmeLix
                     // 3600 is the expiry given to the session; the refresh call below replaces the
                     // token anyway.
                     var session = new OAuthSession(token.Value.AccessToken, token.Value.RefreshToken, 3600, "bearer");
-                    var asyncRepo = new AuthRepository(config, httpClient, boxJWT, session);
+                    var asyncRepo = new AuthRepository(config, httpClient, converter, session);
                     var tsk = asyncRepo.RefreshAccessTokenAsync(token.Value.AccessToken);
 
-                    TaskWaiting(tsk, TimeOutSecondes);
+                    TaskWaiting(tsk, TimeOutSeconds);
 
                     var gid = TokenGuid.Value;
                     Functions.DebugLog($"トークン更新(手動)\tguid : {gid} / {token.Value.AccessToken} → {tsk.Result.AccessToken}", "*" + DateTime.Now.ToString() + "\t");
                     // The manager entry is updated before the event fires, so handlers read the
                     // new token. A live BoxClient still holds the old one until CheckToken sees
                     // the mismatch.
-                    var lastest = OAuth2TokenManager.UpdateEntry(gid, new OAuth2Token(tsk.Result.AccessToken, tsk.Result.RefreshToken));
+                    var latest = OAuth2TokenManager.UpdateEntry(gid, new OAuth2Token(tsk.Result.AccessToken, tsk.Result.RefreshToken));
 
-                    OnRefreshAccountInfo?.Invoke(this, new RefreshAccountInfoEventArgs(lastest));
+                    OnRefreshAccountInfo?.Invoke(this, new RefreshAccountInfoEventArgs(latest));
 
                     //BoxClientへの反映は次回使用時に行う
 
@@ -171,7 +171,7 @@ namespace CalmeLix
             var token = GetOAuth2Token(true);
             if (token == null) return null;
             if (string.IsNullOrEmpty(ClientID) || string.IsNullOrEmpty(ClientSecret)) return null;
-            Functions.DebugLog($"Guid : {TokenGuid}\tAccessToken {token.Value.AccessTokenDiaplayText}", "");
+            Functions.DebugLog($"Guid : {TokenGuid}\tAccessToken {token.Value.AccessTokenDisplayText}", "");
             var boxClient = new BoxClient(new BoxConfig(ClientID, ClientSecret), new OAuthSession(token.Value.AccessToken, token.Value.RefreshToken, 3600, "bearer"));
             // Lets the SDK's own automatic refreshes also be written back to OAuth2TokenManager.
             boxClient.Auth.SessionAuthenticated += OnSessionAuthenticated;
@@ -212,7 +212,7 @@ namespace CalmeLix
                 // Folder "0" is the Box root; a cheap request that fails when the token is not
                 // valid.
                 var tsk = boxClient.FoldersManager.GetInformationAsync("0", fields);
-                TaskWaiting(tsk, TimeOutSecondes);
+                TaskWaiting(tsk, TimeOutSeconds);
             }
             catch (Exception ex)
             {
@@ -246,7 +246,7 @@ namespace CalmeLix
                     while (true)
                     {
                         var tsk = boxClient.FoldersManager.GetFolderItemsAsync("0", LimitNum, offset, fields);
-                        TaskWaiting(tsk, TimeOutSecondes);
+                        TaskWaiting(tsk, TimeOutSeconds);
                         BoxCollection<BoxItem> items = tsk.Result;
                         // Paging stops only on an empty page, so the last page always costs one
                         // extra request.
@@ -258,17 +258,17 @@ namespace CalmeLix
                 else
                 {
                     var tsk = boxClient.FoldersManager.GetInformationAsync("0", fields);
-                    TaskWaiting(tsk, TimeOutSecondes);
+                    TaskWaiting(tsk, TimeOutSeconds);
                 }
             }
             catch (Exception ex)
             {
                 SetLoginError(ex, "BoxAccount.LoginUI");
                 // Also found inside the AggregateException that Task.Wait wraps it in.
-                if (IsInnerException(ex, typeof(BoxSessionInvalidatedException)) != null)
+                if (FindInnerException(ex, typeof(BoxSessionInvalidatedException)) != null)
                 {
                     _LastErrorMessage = "無効なアカウント認証情報です。もう一度認証を行ってください。";
-                } else if (IsInnerException(ex, typeof(BoxException)) != null)
+                } else if (FindInnerException(ex, typeof(BoxException)) != null)
                 {
                     if (listRoots != null)
                         _LastErrorMessage = "フォルダー一覧取得に失敗しました。";
@@ -293,7 +293,7 @@ namespace CalmeLix
 
                 var fields = new List<string> { "name" };
                 var tsk = boxClient.FoldersManager.GetInformationAsync("0", fields);
-                TaskWaiting(tsk, TimeOutSecondes, cancel);
+                TaskWaiting(tsk, TimeOutSeconds, cancel);
             }
             catch (Exception ex)
             {
@@ -378,13 +378,13 @@ namespace CalmeLix
         /// <param name="ex"></param>
         /// <param name="checkExceptionType"></param>
         /// <returns>特定の例外 or null</returns>
-        public static Exception IsInnerException(Exception ex, Type checkExceptionType)
+        public static Exception FindInnerException(Exception ex, Type checkExceptionType)
         {
             if (ex == null) return null;
             if (ex.GetType() == checkExceptionType) return ex;
             if (ex.GetType().IsSubclassOf(checkExceptionType)) return ex;
 
-            return IsInnerException(ex.InnerException, checkExceptionType);
+            return FindInnerException(ex.InnerException, checkExceptionType);
         }
 
         public void Logout(ref object obj)
@@ -393,7 +393,7 @@ namespace CalmeLix
         }
 
 
-        public bool CreateRoot(string root, string a = "")
+        public bool CreateRoot(string root, string createBucketRegion = "")
         {
             bool success = true;
             try
@@ -405,7 +405,7 @@ namespace CalmeLix
                 var fields = new List<string> { "name" };
                 var folderParam = new BoxFolderRequest { Name = root, Parent = new BoxRequestEntity() { Id = "0" } };
                 var tsk = boxClient.FoldersManager.CreateAsync(folderParam, fields);
-                TaskWaiting(tsk, TimeOutSecondes);
+                TaskWaiting(tsk, TimeOutSeconds);
 
                 success = true;
 
@@ -431,10 +431,10 @@ namespace CalmeLix
 
             var token = OAuth2TokenManager.GetEntry(gid);
             // Assumes an entry already exists and the access token is at least 5 characters long.
-            Functions.DebugLog($"トークン更新 guid : {gid}" + "\t" + (token.Value.AccessTokenDiaplayText) + " → " + (param.Session.AccessToken.Substring(0, 5)) + "....");
-            var lastest = OAuth2TokenManager.UpdateEntry(gid, new OAuth2Token(param.Session.AccessToken, param.Session.RefreshToken));
+            Functions.DebugLog($"トークン更新 guid : {gid}" + "\t" + (token.Value.AccessTokenDisplayText) + " → " + (param.Session.AccessToken.Substring(0, 5)) + "....");
+            var latest = OAuth2TokenManager.UpdateEntry(gid, new OAuth2Token(param.Session.AccessToken, param.Session.RefreshToken));
 
-            OnRefreshAccountInfo?.Invoke(this, new RefreshAccountInfoEventArgs(lastest));
+            OnRefreshAccountInfo?.Invoke(this, new RefreshAccountInfoEventArgs(latest));
         }
 
         /// <summary>
@@ -554,8 +554,7 @@ namespace CalmeLix
         {
             if (Check4ByteUnicode(name)) return true;
 
-            var result = Regex.IsMatch(name, IlligalFileNameCodePattern, RegexOptions.Singleline);
-            return result;
+            return Regex.IsMatch(name, IlligalFileNameCodePattern, RegexOptions.Singleline);
         }
 
         public string ReplaceIlligalFileNameCode(string name)
@@ -568,8 +567,7 @@ namespace CalmeLix
         {
             if (Check4ByteUnicode(name)) return true;
 
-            var result = Regex.IsMatch(name, IlligalFolderNameCodePattern, RegexOptions.Singleline);
-            return result;
+            return Regex.IsMatch(name, IlligalFolderNameCodePattern, RegexOptions.Singleline);
         }
 
         public string ReplaceIlligalFolderNameCode(string name)

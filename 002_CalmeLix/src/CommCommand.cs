@@ -167,7 +167,7 @@ namespace CalmeLix
 			int offset = 0;
 			CommCommand.SetUInt32(DataBuffer, ref offset, (uint)datasize);
 			CommCommand.SetUInt32(DataBuffer, ref offset, (uint)CommandCodes.TaskStart);
-			CommCommand.SetUInt32(DataBuffer, ref offset, (uint)taskid);
+			CommCommand.SetUInt32(DataBuffer, ref offset, taskid);
 		}
 	}
 	//タスク停止
@@ -258,16 +258,16 @@ namespace CalmeLix
 	//Tokenupdate通知
 	public class TokenUpdateNotifyCmd : CommCommand
 	{
-		public TokenUpdateNotifyCmd(Guid giud)
+		public TokenUpdateNotifyCmd(Guid guid)
 		{
-			byte[] btoken = Encoding.ASCII.GetBytes(giud.ToString("N"));
-			int datasize = CommCommand.CommandLength + btoken.Length;
+			byte[] guidBytes = Encoding.ASCII.GetBytes(guid.ToString("N"));
+			int datasize = CommCommand.CommandLength + guidBytes.Length;
 			DataBuffer = new byte[datasize];
 			int offset = 0;
 			CommCommand.SetUInt32(DataBuffer, ref offset, (uint)datasize);
 			CommCommand.SetUInt32(DataBuffer, ref offset, (uint)CommandCodes.TokenUpdateNotify);
 			CommCommand.SetUInt32(DataBuffer, ref offset, 0);
-			Buffer.BlockCopy(btoken, 0, DataBuffer, offset, btoken.Length);
+			Buffer.BlockCopy(guidBytes, 0, DataBuffer, offset, guidBytes.Length);
 		}
 	}
 	//サーバーログデータ要求
@@ -355,15 +355,15 @@ namespace CalmeLix
 	{
 		public TaskConditionNotify(TaskData task)
 		{
-			byte[] ser_task = (new TaskConditionData(task)).Serialization();
-			int datasize = CommCommand.CommandLength + ser_task.Length;
+			byte[] ser_condition = (new TaskConditionData(task)).Serialization();
+			int datasize = CommCommand.CommandLength + ser_condition.Length;
 
 			DataBuffer = new byte[datasize];
 			int offset = 0;
 			CommCommand.SetUInt32(DataBuffer, ref offset, (uint)datasize);
 			CommCommand.SetUInt32(DataBuffer, ref offset, (uint)NotifyCodes.TaskCondition);
 			CommCommand.SetUInt32(DataBuffer, ref offset, (uint)task.TaskID);
-			Buffer.BlockCopy(ser_task, 0, DataBuffer, offset, ser_task.Length);
+			Buffer.BlockCopy(ser_condition, 0, DataBuffer, offset, ser_condition.Length);
 		}
 	}
 
@@ -667,11 +667,11 @@ namespace CalmeLix
 			}
 		}
 
-		private Type GetValue<Type>(Microsoft.Win32.RegistryKey key, string entry, Type def)
+		private T GetValue<T>(Microsoft.Win32.RegistryKey key, string entry, T def)
 		{
 			try
 			{
-				return (Type)key.GetValue(entry, def);
+				return (T)key.GetValue(entry, def);
 			}
 			catch (Exception)
 			{

@@ -107,15 +107,15 @@ namespace CalmeLix
             LogoutStreamWriter.AutoFlush = true;
 
             // トレースログ出力
-            var uiLogListener = new TextWriterTraceListener(TextWriter.Synchronized(LogoutStreamWriter), "LogFile");
+            var fileListener = new TextWriterTraceListener(TextWriter.Synchronized(LogoutStreamWriter), "LogFile");
             // Each Open adds its listener, and LogClose removes it before disposing its writer.
-            Trace.Listeners.Add(uiLogListener);
-            LogoutListener = uiLogListener;
+            Trace.Listeners.Add(fileListener);
+            LogoutListener = fileListener;
 
             if (isNew)
             {
                 // ヘッダ部出力
-                Trace.WriteLine(string.Format("Date Time\tSource File\tMethod\tLineNo"));
+                Trace.WriteLine("Date Time\tSource File\tMethod\tLineNo");
             }
         }
 
@@ -123,7 +123,7 @@ namespace CalmeLix
         // 切り替えた場合 true を返します
         private bool ChangeHistoryLogFile()
         {
-            bool isCreate = true;
+            bool isChanged = true;
             // This is traced before the close, so the message ends up as the last line of the file
             // that is about to be renamed.
             Functions.TraceLog("--- ログファイルを切り替えた ---");
@@ -143,10 +143,10 @@ namespace CalmeLix
                 }
                 catch (Exception)
                 {
-                    isCreate = false;
+                    isChanged = false;
                 }
 
-                if (isCreate)
+                if (isChanged)
                 {
                     // 設定以上のログファイルは消去する
 
@@ -181,7 +181,7 @@ namespace CalmeLix
 
             // Returns true when there was no existing file (newPath is null), since no move was
             // attempted.
-            return isCreate;
+            return isChanged;
         }
         // 履歴ログファイルの更新日時情報を付加したパスを取得する
         #region ログファイルの更新日時情報を付加したパスを取得
@@ -211,10 +211,8 @@ namespace CalmeLix
             string ChangeLogName = Path.GetFileNameWithoutExtension(LogFilePath);
             // The yyMMdd_HHmmss suffix sorts the same way as text and as time, so an ordinal
             // OrderBy lists the oldest files first.
-            var retSortFiles = Directory.EnumerateFiles(Path.GetDirectoryName(LogFilePath), ChangeLogName + @"_*.log")
-                                        .OrderBy(x => x);
-
-            return retSortFiles.ToList();
+            return Directory.EnumerateFiles(Path.GetDirectoryName(LogFilePath), ChangeLogName + @"_*.log")
+                                        .OrderBy(x => x).ToList();
         }
         #endregion
 
@@ -294,7 +292,7 @@ namespace CalmeLix
         {
             this.Dispose(true);
         }
-        protected virtual void Dispose(bool isDisposion)
+        protected virtual void Dispose(bool disposing)
         {
             // A null writer means the log was never opened or is already closed, which makes
             // repeated Dispose calls no-ops.
@@ -302,7 +300,7 @@ namespace CalmeLix
             {
                 return;
             }
-            if (isDisposion)
+            if (disposing)
             {
                 LogClose();
             }

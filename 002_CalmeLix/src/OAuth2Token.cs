@@ -122,7 +122,7 @@ namespace CalmeLix
         }
 
         // 先頭5文字を取得
-        public string AccessTokenDiaplayText
+        public string AccessTokenDisplayText
         {
             get
             {

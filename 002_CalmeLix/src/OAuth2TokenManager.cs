@@ -214,8 +214,8 @@ namespace CalmeLix
         /// トークン情報の取得
         /// </summary>
         /// <param name="guid">取得するトークン情報のGUID</param>
-        /// <param name="isUpdateAccesTime">アクセス時間を更新するかどうか</param>
-        public static OAuth2Token? GetEntry(Guid guid, bool isUpdateAccesTime = false)
+        /// <param name="isUpdateAccessTime">アクセス時間を更新するかどうか</param>
+        public static OAuth2Token? GetEntry(Guid guid, bool isUpdateAccessTime = false)
         {
             if (guid == default)
             {
@@ -231,19 +231,19 @@ namespace CalmeLix
                     var accessor = TokenMemoryMappedFile.CreateViewAccessor();
                     try
                     {
-                        var (head, info, _) = FindEntry(accessor, guid);
+                        var (foundOffset, info, _) = FindEntry(accessor, guid);
 
-                        if (head != -1)
+                        if (foundOffset != -1)
                         {
                             // 見つかった
                             token = info.Value.Token;
 
-                            if (isUpdateAccesTime)
+                            if (isUpdateAccessTime)
                             {
                                 isUpdate = true;
                                 OAuth2TokenInfo temp = info.Value;
                                 temp.UpdateAccessTime();
-                                WriteEntry(accessor, head, temp);
+                                WriteEntry(accessor, foundOffset, temp);
                             }
                         }
                     }
@@ -296,19 +296,19 @@ namespace CalmeLix
                     var accessor = TokenMemoryMappedFile.CreateViewAccessor();
                     try
                     {
-                        var (foundHead, result, head) = FindEntry(accessor, guid);
-                        if (foundHead != -1)
+                        var (foundOffset, result, freeOffset) = FindEntry(accessor, guid);
+                        if (foundOffset != -1)
                         {
                             info = new OAuth2TokenInfo(guid, token);
                             if (!result.Value.Token.EqualToken(token))
                             {
-                                WriteEntry(accessor, foundHead, info.Value);
+                                WriteEntry(accessor, foundOffset, info.Value);
                             }
                         }
-                        else if (head != -1)
+                        else if (freeOffset != -1)
                         {
                             info = new OAuth2TokenInfo(guid, token);
-                            WriteEntry(accessor, head, info.Value);
+                            WriteEntry(accessor, freeOffset, info.Value);
                         }
                         else
                         {
@@ -360,7 +360,7 @@ namespace CalmeLix
         /// </summary>
         private static (int, OAuth2TokenInfo?, int) FindEntry(MemoryMappedViewAccessor accessor, Guid guid)
         {
-            int head = -1;
+            int freeOffset = -1;
             for (int offset = 0; offset <= accessor.Capacity - ItemSize; offset += ItemSize)
             {
                 bool isUse = accessor.ReadBoolean(offset + 0);
@@ -378,12 +378,12 @@ namespace CalmeLix
                         }
                     }
                 }
-                else if (head == -1)
+                else if (freeOffset == -1)
                 {
-                    head = offset;
+                    freeOffset = offset;
                 }
             }
-            return (-1, null, head);
+            return (-1, null, freeOffset);
         }
 
         /// <summary>
@@ -556,7 +556,6 @@ namespace CalmeLix
             // マネージャーの場合のみ
             if (IsService)
             {
-                var guid = token.Guid;
                 RegistryKey regKey = Config.IsUseLocalMachineKey ? Registry.LocalMachine : Registry.CurrentUser;
                 RegistryKey tokenKey = null;
                 try

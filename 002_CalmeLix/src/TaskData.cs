@@ -486,7 +486,7 @@ namespace CalmeLix
             SourcePath = path;
             // A null account is replaced by an empty Amazon S3 account, so TargetAccount is never
             // null after construction.
-            this.TargetAccount = account != null ? account : new AmazonS3Account((Config.RootNamePrifix));
+            this.TargetAccount = account != null ? account : new AmazonS3Account(Config.RootNamePrifix);
         }
 
         /// <summary>
@@ -514,7 +514,7 @@ namespace CalmeLix
                 Time = time;
             }
             SourcePath = path;
-            this.TargetAccount = account != null ? account : new AmazonS3Account((Config.RootNamePrifix));
+            this.TargetAccount = account != null ? account : new AmazonS3Account(Config.RootNamePrifix);
         }
 
         /// <summary>
@@ -529,7 +529,7 @@ namespace CalmeLix
             DayWeek = dayweek;
             Time = time;
             SourcePath = path;
-            this.TargetAccount = account != null ? account : new AmazonS3Account((Config.RootNamePrifix));
+            this.TargetAccount = account != null ? account : new AmazonS3Account(Config.RootNamePrifix);
         }
 
         /// <summary>
@@ -544,7 +544,7 @@ namespace CalmeLix
             MonthlyDate = date;
             Time = time;
             SourcePath = path;
-            this.TargetAccount = account != null ? account : new AmazonS3Account((Config.RootNamePrifix));
+            this.TargetAccount = account != null ? account : new AmazonS3Account(Config.RootNamePrifix);
         }
 
 
@@ -1021,11 +1021,11 @@ namespace CalmeLix
                 AccountTypes targetaccounttype = (AccountTypes)Enum.Parse(typeof(AccountTypes), GetValue(subkey, "TargetAccountType", "AmazonS3"), true);
                 if (targetaccounttype == AccountTypes.AmazonS3)
                 {
-                    TargetAccount = new AmazonS3Account((Config.RootNamePrifix));
+                    TargetAccount = new AmazonS3Account(Config.RootNamePrifix);
                 }
                 else if (targetaccounttype == AccountTypes.MSAzure)
                 {
-                    TargetAccount = new MSAzureAccount((Config.RootNamePrifix));
+                    TargetAccount = new MSAzureAccount(Config.RootNamePrifix);
                 }
                 else if (targetaccounttype == AccountTypes.Box)
                 {
@@ -1120,14 +1120,14 @@ namespace CalmeLix
         /// <summary>
         /// 引数のデフォルトで登録詰み値
         /// </summary>
-        private Type GetValue<Type>(RegistryKey key, string entry, Type def)
+        private T GetValue<T>(RegistryKey key, string entry, T def)
         {
             try
             {
                 // The registry value is cast to the type of the default. A stored value of another
                 // kind, such as a string where an int is expected, throws here and yields the
                 // default.
-                Type val = (Type)key.GetValue(entry);
+                T val = (T)key.GetValue(entry);
                 if (val == null)
                 {
                     return def;

@@ -63,7 +63,7 @@ namespace TalreTix
 		private void SetError(string title, Exception ex)
 		{
 			BoxAccount.ExceptionDump(title, ex);
-			var inner = BoxAccount.IsInnerException(ex, typeof(System.Net.WebException)) ?? BoxAccount.IsInnerException(ex, typeof(TimeoutException));
+			var inner = BoxAccount.FindInnerException(ex, typeof(System.Net.WebException)) ?? BoxAccount.FindInnerException(ex, typeof(TimeoutException));
 			LastErrorMessage = (ex is AggregateException && ex.InnerException != null ? ex.InnerException : ex).Message;
 			if (inner != null)
 			{
