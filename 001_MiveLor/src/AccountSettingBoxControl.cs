@@ -32,11 +32,11 @@ namespace MiveLor
         private void AccountSettingBoxControl_Load(object sender, EventArgs e)
         {
             // This instance is only used to read TargetNameTitle.
-            var Tmp = new BoxAccount();
+            var titleAccount = new BoxAccount();
             radioButtonUpload.Text = BackupDirection.Upload.DisplayName();
             radioButtonDownload.Text = BackupDirection.Download.DisplayName();
             radioButtonTowwaySync.Text = BackupDirection.TowwaySync.DisplayName();
-            labelAccountTarget.Text = Tmp.TargetNameTitle;
+            labelAccountTarget.Text = titleAccount.TargetNameTitle;
         }
 
         // Override AccountSettingControlBase
@@ -72,8 +72,6 @@ namespace MiveLor
 
         private void OnRefreshAccountInfoHandler(object sender, RefreshAccountInfoEventArgs param)
         {
-            var Sender = (IAccount)sender;
-
             Functions.DebugLog(string.Format("OnRefreshAccountInfoHandler Guid : {0}",
                 param.TokenInfo.Guid));
 
@@ -265,13 +263,13 @@ namespace MiveLor
                 MessageBox.Show("アカウント認証に必要な情報がありません。", Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
-            using var OAuth2 = new BoxOAuth2Form(BoxAccount.ClientID, BoxAccount.ClientSecret);
-            if (OAuth2.ShowDialog() == DialogResult.OK)
+            using var oauth2Form = new BoxOAuth2Form(BoxAccount.ClientID, BoxAccount.ClientSecret);
+            if (oauth2Form.ShowDialog() == DialogResult.OK)
             {
                 // No expiry values are passed. The entry is only temporary until FixOAuth2Token
                 // stores it.
-                Box_TokenInfo = OAuth2TokenManager.TemporaryEntry(new OAuth2Token(OAuth2.Session.AccessToken,
-                    OAuth2.Session.RefreshToken, null, null));
+                Box_TokenInfo = OAuth2TokenManager.TemporaryEntry(new OAuth2Token(oauth2Form.Session.AccessToken,
+                    oauth2Form.Session.RefreshToken, null, null));
                 // A new token voids the earlier test, and the session opened with the old token is
                 // logged out.
                 IsAccountTestPassed = false;
@@ -305,7 +303,7 @@ namespace MiveLor
             // カーソルを砂時計に変更
             var CurrentCursor = Cursor.Current;
             Cursor.Current = Cursors.WaitCursor;
-            LoginObj = CurrentAccount.LoginUI((List<string>)null);
+            LoginObj = CurrentAccount.LoginUI(null);
             // カーソルのモードを元に戻す
             Cursor.Current = CurrentCursor;
 
@@ -333,10 +331,10 @@ namespace MiveLor
         // ボタンフォルダー選択クリックイベント
         private void ButtonSelectFolder_Click(object sender, EventArgs e)
         {
-            using var result = new BoxSelectFolderForm(LoginObj, textBoxFolderName.Text);
-            if (result.ShowDialog(this) == DialogResult.OK)
+            using var selectFolderForm = new BoxSelectFolderForm(LoginObj, textBoxFolderName.Text);
+            if (selectFolderForm.ShowDialog(this) == DialogResult.OK)
             {
-                textBoxFolderName.Text = result.SelectFolder;
+                textBoxFolderName.Text = selectFolderForm.SelectFolder;
                 OnChangeStatus();
             }
         }

@@ -67,12 +67,12 @@ namespace MiveLor
 
             // The prior cursor is saved so it can be put back; if CreateRoot throws, the restore
             // below is skipped and the wait cursor stays.
-            Cursor curcur = Cursor.Current;
+            Cursor previousCursor = Cursor.Current;
             Cursor.Current = Cursors.WaitCursor;
             // The root name is RootPrifix followed by TargetName, and creation always uses
             // Config.AWSCreateBucketRegion whatever the account type.
             bool rc = CurrentAccount.CreateRoot(CurrentAccount.RootPrifix + CurrentAccount.TargetName, Config.AWSCreateBucketRegion);
-            Cursor.Current = curcur;
+            Cursor.Current = previousCursor;
             // LastErrorMessage is read only after a false return, so it carries the service's text
             // for this attempt.
             if (!rc)

@@ -323,19 +323,19 @@ namespace MiveLor
             // A Box account keeps its data in ExtData with an empty key, and the other types keep
             // it in the key with empty ExtData. Only one of the two fields is filled for each
             // type.
-            void SetAccountData(AccountData @as)
+            void SetAccountData(AccountData accountData)
             {
                 if (ResultTarget.Type == AccountTypes.Box)
                 {
-                    @as.SetID(ResultTarget.ID);
-                    @as.SetKey("");
-                    @as.SetExtData(ResultTarget.ExtData);
+                    accountData.SetID(ResultTarget.ID);
+                    accountData.SetKey("");
+                    accountData.SetExtData(ResultTarget.ExtData);
                 }
                 else
                 {
-                    @as.SetID(ResultTarget.ID);
-                    @as.SetKey(ResultTarget.Key);
-                    @as.SetExtData("");
+                    accountData.SetID(ResultTarget.ID);
+                    accountData.SetKey(ResultTarget.Key);
+                    accountData.SetExtData("");
                 }
             }
 

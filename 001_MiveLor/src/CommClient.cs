@@ -61,7 +61,7 @@ namespace MiveLor
             };
 
             CommCommand.CommandCodes code = CommCommand.GetCommandCode(cmd.DataBuffer);
-            if ((int)code < 6)
+            if (code < CommCommand.CommandCodes.GetRunningTask)
             {
                 Functions.DebugLog("コマンド送信 CMD:" + CommCommand.GetCommandCode(cmd.DataBuffer).ToString() + "\t" + "TaskID:" + CommCommand.GetTaskID(cmd.DataBuffer).ToString());
             }
@@ -186,12 +186,12 @@ namespace MiveLor
             try
             {
                 var length = PipeStream.EndRead(ar);
-                byte[] NotifyCode = (byte[])ar.AsyncState;
-                if (length < NotifyCode.Length) throw new Exception("通知コードを受信できなかった");
+                byte[] header = (byte[])ar.AsyncState;
+                if (length < header.Length) throw new Exception("通知コードを受信できなかった");
 
                 // 残りのデータも読み込む
                 byte[] datas = null;
-                int rest = CommCommand.GetDataLength(NotifyCode) - length;
+                int rest = CommCommand.GetDataLength(header) - length;
                 if (rest > 0)
                 {
                     datas = new byte[rest];
@@ -217,7 +217,7 @@ namespace MiveLor
                     OptReadEvent.Dispose();
                     if (!isReceived) throw new Exception("通知データを受信できなかった");
                 }
-                switch (CommCommand.GetNotifyCode(NotifyCode))
+                switch (CommCommand.GetNotifyCode(header))
                 {
                     case CommCommand.NotifyCodes.TaskInfo:
                         {
@@ -227,14 +227,14 @@ namespace MiveLor
                         break;
                     case CommCommand.NotifyCodes.TaskCondition:
                         {
-                            int taskid = CommCommand.GetTaskID(NotifyCode);
+                            int taskid = CommCommand.GetTaskID(header);
                             TaskConditionData condition = TaskConditionData.Deserialization(datas);
                             OnChangeStatus?.Invoke(this, new TaskConditionNotifyEventArgs(taskid, condition));
                         }
                         break;
                     case CommCommand.NotifyCodes.TaskRemoved:
                         {
-                            OnTaskRemoved?.Invoke(this, CommCommand.GetTaskID(NotifyCode));
+                            OnTaskRemoved?.Invoke(this, CommCommand.GetTaskID(header));
                         }
                         break;
                     case CommCommand.NotifyCodes.Configuration:
@@ -245,7 +245,7 @@ namespace MiveLor
                         break;
                     case CommCommand.NotifyCodes.DownloadNotify:
                         {
-                            int id = CommCommand.GetTaskID(NotifyCode);
+                            int id = CommCommand.GetTaskID(header);
                             DownloadNotifyData notifydata = DownloadNotifyData.Deserialization(datas);
                             OnDownloadNotify?.Invoke(this, new DownloadNotifyEventArgs(id, notifydata));
                         }
@@ -278,11 +278,11 @@ namespace MiveLor
             Dispose(true);
         }
 
-        protected virtual void Dispose(bool isDisposion)
+        protected virtual void Dispose(bool disposing)
         {
             if (this.PipeThread == null) return;
 
-            if (isDisposion)
+            if (disposing)
             {
                 IsThreadExit = true;
                 if (this.PipeThread != null)
