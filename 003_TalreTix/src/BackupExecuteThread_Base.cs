@@ -838,12 +838,12 @@ namespace TalreTix
 		#region IDisposable Support
 		public void Dispose() => Dispose(true);		// このコードは、破棄可能なパターンを正しく実装できるように追加されました。
 
-		protected virtual void Dispose(bool isDisposion)
+		protected virtual void Dispose(bool disposing)
 		{
 			// メインスレッドの終了処理などで自発的に終了したときは修了待機しない
 			if (IsThreadExit) return;
 
-			if (isDisposion)
+			if (disposing)
 			{
                 ThreadAbortEvent.Set();
                 if (ThisThread != null)

@@ -54,11 +54,11 @@ namespace TalreTix
             IsBackupComplate = false;
 
             // スレッドプールの最小ワーカースレッド数を並列処理数に設定する
-            System.Threading.ThreadPool.GetMinThreads(out _, out int minWorkerThreadsC);
+            System.Threading.ThreadPool.GetMinThreads(out _, out int minCompletionPortThreads);
             // Raising the minimum worker thread count lets ExecProgressNumbers download tasks
             // start at once instead of waiting on the pool's gradual thread injection; the
             // completion port minimum is kept as it was.
-            System.Threading.ThreadPool.SetMinThreads(ExecProgressNumbers, minWorkerThreadsC);
+            System.Threading.ThreadPool.SetMinThreads(ExecProgressNumbers, minCompletionPortThreads);
             // One slot per allowed parallel download; a null slot is free, and FileDownloadProcess
             // reuses slots as tasks finish.
             ExecProcessTask = new Task[ExecProgressNumbers];
@@ -78,13 +78,13 @@ namespace TalreTix
                     strDoNotExt = strDoNotExt.Substring(0, strDoNotExt.Length - 1);
                 }
 
-                var splitDownString = strDoNotExt.Split(';').Distinct();
-                if (splitDownString.Count() > 0)
+                var splitDoNotExt = strDoNotExt.Split(';').Distinct();
+                if (splitDoNotExt.Count() > 0)
                 {
                     // Each entry is stored upper-cased with a leading dot so it can be compared
                     // with a file extension regardless of case. An empty setting still yields one
                     // entry, ".", because Split always returns at least one element.
-                    listDoNotExtentions = splitDownString.Select(x => "." + x.ToUpper()).ToList();
+                    listDoNotExtentions = splitDoNotExt.Select(x => "." + x.ToUpper()).ToList();
                 }
             }
 
@@ -356,10 +356,10 @@ namespace TalreTix
 
                 // A zero ID means creation failed; the folder and all its subfolders are skipped,
                 // but the backup goes on.
-                ulong uircID = CreateFolder(dstFullPath, srcFullPath);
-                if (uircID != 0)
+                ulong createdFolderID = CreateFolder(dstFullPath, srcFullPath);
+                if (createdFolderID != 0)
                 {
-                    targetFolderInfo.ItemID = uircID;
+                    targetFolderInfo.ItemID = createdFolderID;
                     BackupResult.CreateFolderCount++;
                 }
                 else
@@ -399,14 +399,14 @@ namespace TalreTix
                     }
                 }
                 //  ファイル
-                foreach (var finfo in Directory.GetFiles(dstFullPath))
+                foreach (var filePath in Directory.GetFiles(dstFullPath))
                 {
-                    var fi = LocalPCStorage.GetFileInformation(finfo, true, false);
+                    var fi = LocalPCStorage.GetFileInformation(filePath, true, false);
                     if (fi == null)
                     {
                         // A file whose information cannot be read stops the whole backup, unlike a
                         // failed download, which is only logged.
-                        throw new BackupErrorException($"ファイル「{finfo}」の情報を取得出来ません。", EventLogID.BackupFailed);
+                        throw new BackupErrorException($"ファイル「{filePath}」の情報を取得出来ません。", EventLogID.BackupFailed);
                     }
                     // Invalid entries are left out of the comparison, so they count neither as
                     // existing nor as local-only.
@@ -431,8 +431,8 @@ namespace TalreTix
 
             // 元側にあって先側にない場合はダウンロードする
             //  ファイルダウンロード
-            List<StorageFileInfo> excludeNormalFileLIst = new List<StorageFileInfo>();
-            FileDownloadProcess(param, srcFullPath, (param.targetPath, targetFolderInfo.ItemID), excludeNormalFileLIst);
+            List<StorageFileInfo> excludeNormalFileList = new List<StorageFileInfo>();
+            FileDownloadProcess(param, srcFullPath, (param.targetPath, targetFolderInfo.ItemID), excludeNormalFileList);
             if (IsBackupAbort)
             {
                 throw new AbortException();
@@ -444,8 +444,8 @@ namespace TalreTix
             if (TaskData.IsAutoDelete)
             {
                 // バックアップ先のみのファイルやフォルダ、削除可否の取得
-                var targetOnlyFolders = CraeteTargetOnlyFolderList(param);
-                var targetOnlyFiles = CraeteTargetOnlyFileList(param);
+                var targetOnlyFolders = CreateTargetOnlyFolderList(param);
+                var targetOnlyFiles = CreateTargetOnlyFileList(param);
 
                 // オートデリートオンの時は、バックアップ先のみのファイルやフォルダを削除する
                 DeleteTargetOnlyFile(param, targetOnlyFolders, targetOnlyFiles);
@@ -456,7 +456,7 @@ namespace TalreTix
             {
                 // Only files excluded by extension or size are summed here; the folder list is not
                 // used.
-                var capacity = SumCapacityCloudOnlyFile(param, null, excludeNormalFileLIst);
+                var capacity = SumCapacityCloudOnlyFile(param, null, excludeNormalFileList);
                 Functions.DebugLog($"クラウド側のみの使用量\t{srcFullPath}\t{capacity}bytes");
             }
 
@@ -532,7 +532,7 @@ namespace TalreTix
             BackupMethodParams param,
             string srcFullPath,
             (string targetPath, object targetPathID) distPath,
-            List<StorageFileInfo> exclusionFileLIst)
+            List<StorageFileInfo> exclusionFileList)
         {
             string targetFullPath = Path.Combine(TaskData.SourcePath, distPath.targetPath);
 
@@ -595,7 +595,7 @@ namespace TalreTix
                     if (IsDoNotExtentions(sourceFile.FileName))
                     {
                         logText = $"除外拡張子でダウンロードしない";
-                        exclusionFileLIst.Add(sourceFile);
+                        exclusionFileList.Add(sourceFile);
                         // Excluded files are removed from the total counted above, so
                         // TotalFileCount covers only files eligible for download.
                         Interlocked.Decrement(ref BackupResult.TotalFileCount);
@@ -605,7 +605,7 @@ namespace TalreTix
                     else if (IsFileSizeLimitOver(sourceFile.Length))
                     {
                         logText = $"ファイルサイズ制限でダウンロードしない";
-                        exclusionFileLIst.Add(sourceFile);
+                        exclusionFileList.Add(sourceFile);
                         Interlocked.Decrement(ref BackupResult.TotalFileCount);
                         isDownload = false;
                     }
@@ -639,12 +639,11 @@ namespace TalreTix
                                 // the same converted local name on every run (LocalName adds a
                                 // time only where it meets another cloud name), the name the
                                 // check above looks for.
-                                string fileName = localName;
                                 var (res, strErrorMessage) = param.storage.FileDownload(
                                     srcFullPath,
                                     sourceFile,
                                     targetFullPath,
-                                    fileName,
+                                    localName,
                                     targetFileInfo != null);
                                 if (res)
                                 {
@@ -710,7 +709,7 @@ namespace TalreTix
         /// <summary>
         /// ターゲット側のみのフォルダリスト作成
         /// </summary>
-        private List<StorageFolderInfo> CraeteTargetOnlyFolderList(BackupMethodParams param)
+        private List<StorageFolderInfo> CreateTargetOnlyFolderList(BackupMethodParams param)
         {
             // Local subfolders whose names, ignoring case, have no match among the cloud subfolder
             // names made usable on Windows. Except also drops duplicate names, keeping the first.
@@ -761,7 +760,7 @@ namespace TalreTix
         /// <summary>
         /// ターゲット側のみのファイルリスト作成
         /// </summary>
-        private List<StorageFileInfo> CraeteTargetOnlyFileList(BackupMethodParams param)
+        private List<StorageFileInfo> CreateTargetOnlyFileList(BackupMethodParams param)
         {
             // Same as for folders: local files with no cloud file of the same name, ignoring case.
             var result = param.targetFileList
@@ -783,7 +782,7 @@ namespace TalreTix
                         throw new AbortException();
                     }
                     return (name: ConvertWindowsName(x), value: (StorageFileInfo)null);
-                }), new TargetOnlyFileLisComparer())
+                }), new TargetOnlyFileListComparer())
                 .Select(a =>
                 {
                     // スレッド終了要求があったら例外
@@ -837,11 +836,11 @@ namespace TalreTix
 
             Functions.DebugLog($"Delete Folder : Count {del_folder.Count}");
             Functions.DebugLog($"Delete File : Count {del_file.Count}");
-            // Nothing is excluded from deletion in this direction, so empty lists are passed.
-            var exclusion_folder = new List<(string name, object value)>();
-            var exclusion_file = new List<(string name, object value)>();
+            // The deleted folders and files are collected here; nothing reads them afterwards.
+            var deletedFolders = new List<(string name, object value)>();
+            var deletedFiles = new List<(string name, object value)>();
 
-            DeleteTargetOnlyFile(del_folder, del_file, exclusion_folder, exclusion_file);
+            DeleteTargetOnlyFile(del_folder, del_file, deletedFolders, deletedFiles);
         }
 
         /// <summary>
@@ -966,7 +965,7 @@ namespace TalreTix
             }
         }
 
-        private class TargetOnlyFileLisComparer : IEqualityComparer<(string name, StorageFileInfo value)>
+        private class TargetOnlyFileListComparer : IEqualityComparer<(string name, StorageFileInfo value)>
         {
             public bool Equals((string name, StorageFileInfo value) item1, (string name, StorageFileInfo value) item2)
             {

@@ -19,7 +19,7 @@ namespace TalreTix
 
 			}
 
-			public void Restert()
+			public void Restart()
 			{
 
 			}
@@ -317,14 +317,14 @@ namespace TalreTix
 		/// Matches the exact type only, not subclasses, walking the InnerException chain; returns
 		/// the first match or null.
 		/// </summary>
-		public Exception IsInnerException(Exception ex, Type checkExceptionType)
+		public Exception FindInnerException(Exception ex, Type checkExceptionType)
 		{
 			if (ex == null) {
 				return null;
 			} else if (ex.GetType() == checkExceptionType) {
 				return ex;
 			} else {
-				return IsInnerException(ex.InnerException, checkExceptionType);
+				return FindInnerException(ex.InnerException, checkExceptionType);
 			}
 		}
 		#endregion
@@ -353,8 +353,7 @@ namespace TalreTix
 		{
 			// Fixed 12-character form with a two-digit year and no milliseconds or time zone, so
 			// it round-trips through TextToDateTime only for years 2000 to 2099.
-			String str = date.ToString("yyMMddHHmmss");
-			return(str);
+			return date.ToString("yyMMddHHmmss");
 		}
 
 
@@ -541,13 +540,13 @@ namespace TalreTix
 			HistoryFileList = null;
 		}
 
-		public StorageFileInfo(String name, DateTime lastModified, Int64 size, object historyID = null, DateTime? createionTime = null, object itemID = null)
+		public StorageFileInfo(String name, DateTime lastModified, Int64 size, object historyID = null, DateTime? creationTime = null, object itemID = null)
 		{
 			FileName = name;
 			LastWriteTime = lastModified.TruncateMSec();
 			LastAccessTime = lastModified.TruncateMSec();
-			if (createionTime != null) {
-				CreationTime = createionTime.Value.TruncateMSec();
+			if (creationTime != null) {
+				CreationTime = creationTime.Value.TruncateMSec();
 			} else {
 				// With no creation time, it falls back to the last-modified time because
 				// LastAccessTime was set from that value.

@@ -139,7 +139,7 @@ namespace TalreTix
             Functions.TraceLog("PipeThreadFunc Thread Start");
 
             //正常バイト数
-            const int BUFFER_SIZE = 12;
+            const int BUFFER_SIZE = CommCommand.CommandLength;
 
             ReadEndEvent = new ManualResetEvent(true);
 
@@ -321,7 +321,7 @@ namespace TalreTix
                         //
                         AssemblyFileVersionAttribute ver = (AssemblyFileVersionAttribute)System.Attribute.GetCustomAttribute(Assembly.GetEntryAssembly(), typeof(AssemblyFileVersionAttribute));
                         responce = new ResponceData();
-                        responce.Message = ver.Version.ToString();
+                        responce.Message = ver.Version;
                         break;
 
                     case CommCommand.CommandCodes.SetCommonSettings:
@@ -463,20 +463,20 @@ namespace TalreTix
             Dispose(true);
         }
         /// <summary>
-        /// Dispose(bool isDisposion)
+        /// Dispose(bool disposing)
         /// </summary>
-        /// <param name="isDisposion">
+        /// <param name="disposing">
         /// true : Dispose
         /// false : ファイナライザ
         /// </param>
-        protected virtual void Dispose(bool isDisposion)
+        protected virtual void Dispose(bool disposing)
         {
             if (PipeThread == null)
             {
                 return;
             }
 
-            if (isDisposion)
+            if (disposing)
             {
                 IsThreadExit = true;
 

@@ -98,18 +98,18 @@ namespace TalreTix
                                 break;
                             }
 
-                            int bytesread = (int)Math.Min(sizeToCopy, blockSize);
+                            int bytesToRead = (int)Math.Min(sizeToCopy, blockSize);
                             // A zero-byte read does not reduce sizeToCopy, so a file shrinking
                             // during the copy keeps the loop spinning until abort.
-                            int bytes = fsIn.Read(data, 0, bytesread);
-                            if (bytes > 0)
+                            int bytesRead = fsIn.Read(data, 0, bytesToRead);
+                            if (bytesRead > 0)
                             {
-                                fsOut.Write(data, 0, bytes);
-                                sizeToCopy -= (long)bytes;
+                                fsOut.Write(data, 0, bytesRead);
+                                sizeToCopy -= bytesRead;
                             }
                             // For example, with 10,000 bytes and 4,096 copied, progress is 409,600
                             // / 10,000 = 40.
-                            progress = (int)(((long)(srcInfo.Length - sizeToCopy) * 100) / srcInfo.Length);
+                            progress = (int)(((srcInfo.Length - sizeToCopy) * 100) / srcInfo.Length);
                         }
                     }
                     tm.Stop();

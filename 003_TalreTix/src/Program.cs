@@ -31,8 +31,8 @@ namespace TalreTix
         public static bool TryInstall(string arg)
         {
             // Lowercased, so switches are not case-sensitive.
-            string ucase = arg.ToLower();
-            if (ucase == "/i") {
+            string lcase = arg.ToLower();
+            if (lcase == "/i") {
                 if (IsServiceExists()) {
                     Console.WriteLine("既にインストールされています。");
                 }
@@ -41,14 +41,14 @@ namespace TalreTix
                 }
                 return true;
             }
-            if (ucase == "/u" || ucase == "/uc") {
+            if (lcase == "/u" || lcase == "/uc") {
                 if (IsServiceExists() == false) {
                     Console.WriteLine("サービスがインストールされていません。");
                 }
                 else {
                     // /uc also deletes the data folder under LocalApplicationData before
                     // uninstalling. A delete error is printed and the uninstall goes on.
-                    if (ucase == "/uc") {
+                    if (lcase == "/uc") {
                         // アンインストール時にベース情報も削除
                         string deleteFolderPath = ProgramDataPath;
                         Console.WriteLine("データフォルダを削除 [" + deleteFolderPath + "]");
@@ -66,7 +66,7 @@ namespace TalreTix
                 }
                 return true;
             }
-            if (ucase == "/restart") {
+            if (lcase == "/restart") {
                 using (ServiceController ctl = new ServiceController(ServiceName)) {
                     try {
                         if (ctl.Status == ServiceControllerStatus.Running)
@@ -84,7 +84,7 @@ namespace TalreTix
                 }
                 return true;
             }
-            if (ucase == "/start") {
+            if (lcase == "/start") {
                 using (ServiceController ctl = new ServiceController(ServiceName)) {
                     try {
                         ctl.Start();
@@ -95,7 +95,7 @@ namespace TalreTix
                 }
                 return true;
             }
-            if (ucase == "/stop") {
+            if (lcase == "/stop") {
                 using (ServiceController ctl = new ServiceController(ServiceName)) {
                     try {
                         ctl.Stop();

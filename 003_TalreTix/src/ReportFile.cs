@@ -21,7 +21,7 @@ namespace TalreTix
         /// <summary>
         /// UnicodeEncoding writes UTF-16 little-endian with a byte order mark.
         /// </summary>
-        private System.Text.Encoding FileEncoder = new System.Text.UnicodeEncoding();
+        private System.Text.Encoding FileEncoding = new System.Text.UnicodeEncoding();
 
         private List<WriteData> WriteDataQueue = new List<WriteData>();
         private AutoResetEvent QueuePutEvent = new AutoResetEvent(false);
@@ -125,7 +125,7 @@ namespace TalreTix
                         try
                         {
                             Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
-                            File.WriteAllText(FilePath, "Date Time\tEvent ID" + Environment.NewLine, FileEncoder);
+                            File.WriteAllText(FilePath, "Date Time\tEvent ID" + Environment.NewLine, FileEncoding);
                         }
                         catch (Exception e)
                         {
@@ -145,7 +145,7 @@ namespace TalreTix
                         // Continuation lines of a multi-line message get two tabs so they line up
                         // under the message column.
                         var reportMessage = data.Message.Replace("\n", Environment.NewLine + "\t\t");
-                        File.AppendAllText(FilePath, data.Date + "\t" + reportMessage + Environment.NewLine, FileEncoder);
+                        File.AppendAllText(FilePath, data.Date + "\t" + reportMessage + Environment.NewLine, FileEncoding);
                     }
                     catch (Exception e)
                     {
@@ -160,13 +160,13 @@ namespace TalreTix
             Dispose(true);
         }
 
-        protected virtual void Dispose(bool isDisposion)
+        protected virtual void Dispose(bool disposing)
         {
             if (this.FileWriteThread == null)
             {
                 return;
             }
-            if (isDisposion)
+            if (disposing)
             {
                 this.DisposeEvent.Set();
                 // Blocks until the writer exits; calling Dispose a second time does nothing

@@ -23,7 +23,7 @@ namespace TalreTix
         public static string RootFolder { get; private set; }
         public static object RootID { get; private set; }
 
-        // シンボリックリンク等DTFSで除外するデータフォーマットかどうか
+        // シンボリックリンク等NTFSで除外するデータフォーマットかどうか
         public static bool IsIgnoreLinkData { get; private set; } // 7.2.4 ADD NCVLR :#logSameLhd ツリー作成がローカルデータ検索と別系統になったことに伴いローカルで足りなかった処理を補填 2022/06/06
 
         // なるはや用起動引数

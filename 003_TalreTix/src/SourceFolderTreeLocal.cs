@@ -41,9 +41,9 @@ namespace TalreTix
             FileList = new List<StorageFileInfo>();
 
             try {
-                string[] dirary = Directory.GetDirectories(path);
-                if (dirary.Count() > 0) {
-                    foreach (var item in dirary) {
+                string[] directories = Directory.GetDirectories(path);
+                if (directories.Count() > 0) {
+                    foreach (var item in directories) {
                         // 無視するフラグが立っているシンボリックリンクもしくはジャンクションのパスならば
                         DirectoryInfo di = new DirectoryInfo(item);
                         // An Attributes value of -1 means the attributes could not be read; such
@@ -70,9 +70,9 @@ namespace TalreTix
                     }
                 }
 
-                string[] filter = Directory.GetFiles(path);
-                if (filter.Count() > 0) {
-                    foreach (var file in filter) {
+                string[] files = Directory.GetFiles(path);
+                if (files.Count() > 0) {
+                    foreach (var file in files) {
                         errorFileName = file;
                         // Names the checker flags are skipped silently, not reported.
                         if (IlligalFileNameCodeChecker == null || IlligalFileNameCodeChecker(file) == false) {

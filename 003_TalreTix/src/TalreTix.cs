@@ -57,7 +57,7 @@ namespace TalreTix
       DownloadManager = new FileDownloadManager();
       ScheduleThread = new TaskScheduleThread();
       ScheduleThread.OnScheduleUpTime += OnScheduleUpTime;
-      ScheduleThread.OnMentenaceStart += (s, task) => StartTaskThread(task, false, false, true);
+      ScheduleThread.OnMaintenanceStart += (s, task) => StartTaskThread(task, false, false, true);
       ScheduleThread.Start(TaskList);
       Server = new CommServer(OnTaskInfo, OnTaskRegist, OnTaskRemove, OnTaskStart, OnTaskStop, OnGetRunningTask, OnGetReadyTaskNums,
         OnSetCommonSettings, OnGetConfiguration, OnTokenUpdateNotify, OnReportFileDownload, OnAppLogFileDownload, OnDownloadStop, OnServiceRestart);
@@ -382,7 +382,7 @@ namespace TalreTix
     private void WriteEventLog(string message, EventLogID logID, int taskID = 0)
     {
       Functions.TraceLog($"EventLog {(int)logID}	{message}");
-      var type = (int)logID >= 3000 ? EventLogEntryType.Error : (int)logID >= 2000 ? EventLogEntryType.Warning : EventLogEntryType.Information;
+      var type = logID >= EventLogID.Error ? EventLogEntryType.Error : logID >= EventLogID.Warning ? EventLogEntryType.Warning : EventLogEntryType.Information;
       try
       {
         EventLog.WriteEntry(Program.ServiceName, message, type, (int)logID);

@@ -16,7 +16,7 @@ namespace TalreTix
         /// スケジュール起動イベントハンドラ
         /// </summary>
         public event EventHandler<TaskData> OnScheduleUpTime;
-        public event EventHandler<TaskData> OnMentenaceStart;
+        public event EventHandler<TaskData> OnMaintenanceStart;
 
         private Thread ScheduleThread { get; set; }
         private ManualResetEvent ThreadResumeEvent;
@@ -68,7 +68,7 @@ namespace TalreTix
                         // This can fire on every poll while the time stays past; handlers must
                         // tolerate repeated calls.
                         if (task.MaintenanceBeginTime <= hm) {
-                            OnMentenaceStart?.Invoke(this, task);
+                            OnMaintenanceStart?.Invoke(this, task);
                         }
                         if (task.ScheduleClass == ScheduleClasses.FixedTime) {
                             // 指定時刻に起動する場合
@@ -120,10 +120,10 @@ namespace TalreTix
             Dispose(true);
         }
 
-        protected virtual void Dispose(bool isDisposion)
+        protected virtual void Dispose(bool disposing)
         {
             if (ScheduleThread == null) return;
-            if (isDisposion) {
+            if (disposing) {
                 // リソース解放
                 IsThreadExit = true;
                 if (ScheduleThread != null) {

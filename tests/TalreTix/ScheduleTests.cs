@@ -119,7 +119,7 @@ namespace MiveLor.Tests.Service
                 using (var scheduler = new TaskScheduleThread())
                 {
                     scheduler.OnScheduleUpTime += (s, t) => { lock (backups) backups.Add(t.Name); };
-                    scheduler.OnMentenaceStart += (s, t) => { lock (maintenances) maintenances.Add(t.Name); };
+                    scheduler.OnMaintenanceStart += (s, t) => { lock (maintenances) maintenances.Add(t.Name); };
                     scheduler.Start(new List<TaskData> { waiting, unexecuted, notYet, error, invalid, cycled, cycling, maintenance, errorMaintenance });
                     Thread.Sleep(1000);
                 }

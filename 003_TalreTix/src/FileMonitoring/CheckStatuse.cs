@@ -64,13 +64,13 @@ namespace TalreTix.FileMonitoring
         /// <summary>
         /// The same name goes to both sides. A null ID becomes 0, which lookups treat as "no ID".
         /// </summary>
-        public FolderMonitoringItem(string folderName, object localParentID, object localFolderID, object cloudeParentID, object cloudFolderID)
+        public FolderMonitoringItem(string folderName, object localParentID, object localFolderID, object cloudParentID, object cloudFolderID)
         {
             Local.Name = folderName;
             Local.ParentID = (localParentID == null) ? 0 : Functions.ConvertULong(localParentID);
             Local.FolderID = (localFolderID == null) ? 0 : Functions.ConvertULong(localFolderID);
             Cloud.Name = folderName;
-            Cloud.ParentID = (cloudeParentID == null) ? 0 : Functions.ConvertULong(cloudeParentID);
+            Cloud.ParentID = (cloudParentID == null) ? 0 : Functions.ConvertULong(cloudParentID);
             Cloud.FolderID = (cloudFolderID == null) ? 0 : Functions.ConvertULong(cloudFolderID);
         }
         public FolderMonitoringItem()
@@ -83,8 +83,8 @@ namespace TalreTix.FileMonitoring
             get { return Items[(int)side]; }
             set { Items[(int)side] = value; }
         }
-        public FolderItem Local { get { return Items[0]; } set { Items[0] = value; } }
-        public FolderItem Cloud { get { return Items[1]; } set { Items[1] = value; } }
+        public FolderItem Local { get { return Items[(int)FileMonitoringInformation.Sides.Local]; } set { Items[(int)FileMonitoringInformation.Sides.Local] = value; } }
+        public FolderItem Cloud { get { return Items[(int)FileMonitoringInformation.Sides.Cloud]; } set { Items[(int)FileMonitoringInformation.Sides.Cloud] = value; } }
     }
 
     /// <summary>
@@ -134,8 +134,8 @@ namespace TalreTix.FileMonitoring
             set { Items[(int)side] = value; }
         }
 
-        public FileItem Local { get { return Items[0]; } set { Items[0] = value; } }
-        public FileItem Cloud { get { return Items[1]; } set { Items[1] = value; } }
+        public FileItem Local { get { return Items[(int)FileMonitoringInformation.Sides.Local]; } set { Items[(int)FileMonitoringInformation.Sides.Local] = value; } }
+        public FileItem Cloud { get { return Items[(int)FileMonitoringInformation.Sides.Cloud]; } set { Items[(int)FileMonitoringInformation.Sides.Cloud] = value; } }
     }
 
     /// <summary>
@@ -173,12 +173,9 @@ namespace TalreTix.FileMonitoring
             return FolderMonitoringInfo.FirstOrDefault(x => x[side].ParentID == parentID && string.Compare(x[side].Name, foldername, isIgnoreCase) == 0);
         }
 
-        /// <summary>
-        /// The parameter is compared against FileID, not FolderID, whatever its name.
-        /// </summary>
-        public FileMonitoringItem FindFileMonitoringItem(FileMonitoringInformation.Sides side, ulong folderID)
+        public FileMonitoringItem FindFileMonitoringItem(FileMonitoringInformation.Sides side, ulong fileID)
         {
-            return FileMonitoringInfo.FirstOrDefault(x => x[side].FileID == folderID);
+            return FileMonitoringInfo.FirstOrDefault(x => x[side].FileID == fileID);
         }
         public FileMonitoringItem FindFileMonitoringItem(FileMonitoringInformation.Sides side, string fullname, ICloudStorage storage, bool isIgnoreCase)
         {

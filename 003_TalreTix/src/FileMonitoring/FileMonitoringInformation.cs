@@ -23,7 +23,7 @@ namespace TalreTix.FileMonitoring
 		/// </summary>
 		const string DateTimeFormat = "yyMMddHHmmss";
 
-		#region Preperty
+		#region Property
 		private int TaskID { get; set; }
 		private bool IsIgnoreCase { get; set; }
 
@@ -327,8 +327,8 @@ namespace TalreTix.FileMonitoring
 				lastFileInfo[checkSide].CurrentFileInfo = file;
 				lastFileInfo[checkSide].CheckStatus = bActionFlags;
 
-				Sides notside = checkSide.ReverseSide();
-				lastFileInfo[notside].CheckStatus = CheckStatuse.Statuses.NotExist;
+				Sides reverseSide = checkSide.ReverseSide();
+				lastFileInfo[reverseSide].CheckStatus = CheckStatuse.Statuses.NotExist;
 				LastTimeMonitoringList.AddFileItem(lastFileInfo);
 			}
 			return lastFileInfo;
@@ -449,7 +449,7 @@ namespace TalreTix.FileMonitoring
 		/// <summary> 監視ファイルの保存 </summary>
 		public bool FileSave(IAccount account)
 		{
-			bool bak = false;
+			bool isSaved = false;
 			string filepath = FileMonitoringFileName(TaskID);
 			try
 			{
@@ -520,13 +520,13 @@ namespace TalreTix.FileMonitoring
 				}
 				// Returns true only if every line was written and the stream closed without
 				// throwing. Errors are logged and return false.
-				bak = true;
+				isSaved = true;
 			}
 			catch (Exception e)
 			{
 				Functions.TraceLog($"ファイル監視情報保存エラー " + filepath + " / " + e.Message);
 			}
-			return bak;
+			return isSaved;
 		}
 
 		#endregion
