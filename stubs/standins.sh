@@ -33,7 +33,7 @@ start() {
     echo $! > "$state/azurite.pid"
     wait_port 5000 && wait_port 10000 || return 1
     : > "$state/configs"
-    for dir in "$root"/003_TalreTix/bin/*/net48 "$root"/MiveLor/bin/*/net48; do
+    for dir in "$root"/TalreTix/bin/*/net48 "$root"/MiveLor/bin/*/net48; do
         [ -d "$dir" ] || continue
         cat > "$dir/local.config" <<'XML'
 <appSettings>
